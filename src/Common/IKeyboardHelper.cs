@@ -1,0 +1,7 @@
+namespace RapidServiceRequest.Common
+{
+    public interface IKeyboardHelper
+    {
+        void HideKeyboard();
+    }
+}

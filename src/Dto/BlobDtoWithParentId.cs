@@ -1,0 +1,8 @@
+namespace RapidServiceRequest.Dto
+{
+    public class BlobDtoWithParentId
+    {
+        public int ParentId { get; set; }
+        public BlobDto Blob { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RapidServiceRequest.Views.Home
+{
+	public partial class JobVerifyLocationRequestsView : RSRContentView
+	{
+	}
+}
