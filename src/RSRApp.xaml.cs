@@ -28,6 +28,9 @@ namespace RapidServiceRequest
         public RSRApp()
         {
             InitializeComponent();
+            Resources["ActiveJobCellTemplate"] = Resources["UpcomingJobCellTemplate"] = new DataTemplate(LoadDataTemplate);
+            Resources["FinishedJobCellTemplate"] = JobListItemExtra;
+            Resources["PictureBackground"] = new ControlTemplate(() => BackgroundTemplate.CreateContent());
 
             Data = new AppData();
             Data.Init();

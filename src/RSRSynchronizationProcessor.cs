@@ -11,7 +11,6 @@ using RapidServiceRequest.Data;
 using RapidServiceRequest.Models;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.Services;
-using RapidServiceRequest.Templates;
 
 namespace RapidServiceRequest
 {
@@ -364,7 +363,7 @@ namespace RapidServiceRequest
 			// equality, so a lookup key with the same property names and types matches.
 			var uiSettingsByClient = dataProvider.UiSettingTable.GetAllLocal().GroupBy(p => new { p.ServiceClientID, p.ServiceClientContractorID }).ToDictionary(p => p.Key, p => p.ToList());
 
-			var unsentRequests = dataProvider.WorkRequestSyncTable.GetAllInStatus(parent: SyncParentType.App);
+			var unsentRequests = dataProvider.WorkRequestSyncTable.GetAllInStatus(WorkRequestSyncStatus.Resend);
 			foreach (var unsentRequest in unsentRequests)
 			{
 				try

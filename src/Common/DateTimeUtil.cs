@@ -25,13 +25,13 @@ namespace RapidServiceRequest.Common
             return LocalToUtc(dto.DateTime, timeZone);
         }
 
-        public static DateTime UtcToLocal(DateTime dt, string timeZone = null)
+        public static DateTime UtcToLocal(this DateTime dt, string timeZone = null)
         {
             var dT = GetZonedDateTimeFromDateTime(dt, "UTC");
             return dT.WithZone(GetTimeZone(timeZone)).ToDateTimeOffset().DateTime;
         }
 
-        public static DateTime UtcToLocal(DateTimeOffset dto, string timeZone = null)
+        public static DateTime UtcToLocal(this DateTimeOffset dto, string timeZone = null)
         {
             return UtcToLocal(dto.DateTime, timeZone);
         }

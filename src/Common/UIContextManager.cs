@@ -39,7 +39,7 @@ namespace RapidServiceRequest.Common
     /// </summary>
     public class UIViewContextManager {
         private readonly Dictionary<UIViewContextArea, UIViewContext> internalDict = new Dictionary<UIViewContextArea, UIViewContext>();
-        private UIViewContextArea activeContextArea = UIViewContextArea.None;
+        private UIViewContextArea activeContextArea = UIViewContextArea.Unknown;
 
         /// <summary>
         /// Returns true and switches area only when the target differs from the active area and its
@@ -160,7 +160,7 @@ namespace RapidServiceRequest.Common
         {
             var curCtx = this.Get(this.activeContextArea);
             // Only an area entered from another area has a caller to return to.
-            if(curCtx.CallerContextArea == UIViewContextArea.None)
+            if(curCtx.CallerContextArea == UIViewContextArea.Unknown)
             {
                 throw new Exception("Invalid navigation to caller");
             }
@@ -194,7 +194,7 @@ namespace RapidServiceRequest.Common
     }
 
     public class UIViewContext : List<UIViewContextElement> {
-        public UIViewContextArea CallerContextArea { get; set; } = UIViewContextArea.None;
+        public UIViewContextArea CallerContextArea { get; set; } = UIViewContextArea.Unknown;
 
         public void Initialize( UIViewContextArea callerContextArea, UIViewContextElement element ) {
             this.CallerContextArea = callerContextArea;

@@ -61,7 +61,7 @@ namespace RapidServiceRequest.Common
         /// Requires at least 8 characters, with an uppercase and a lowercase ASCII letter, a digit
         /// and one of the listed symbols. Whitespace-only input is rejected first.
         /// </summary>
-        public static bool IsPasswordValid(string password)
+        public static bool IsPasswordValid(this string password)
         {
             if (password.IsNullOrWhitespace())
             {

@@ -259,8 +259,8 @@ namespace RapidServiceRequest.Data
                 }
             }
 
-            // The query is lazy, so it runs again here and the changes made in the loop are lost;
-            // this call reloads rows rather than saving the changed ones.
+            // The query is lazy, but it runs over the same loaded list, so it yields the instances
+            // changed in the loop and this call saves them.
             UpdateItemsLocal(jobs);
         }
 

@@ -56,13 +56,14 @@ namespace RapidServiceRequest.Data
 
 		/// <summary>
 		/// The primary is read before the merge so the same client keeps the flag. The merge
-		/// overwrites local rows with server data, which can clear IsPrimary.
+		/// overwrites local rows with server data, which can clear IsPrimary, so the merged row is
+		/// read back and flagged again; a primary the server no longer sends gives a new default.
 		/// </summary>
 		public override void MergeReceivedRecords(List<ServiceClientDto> receivedRecords)
 		{
 			var existingPrimary = GetPrimary();
 			base.MergeReceivedRecords(receivedRecords);
-			SetDefaultPrimary(existingPrimary);
+			SetDefaultPrimary(existingPrimary == null ? null : FindLocal(existingPrimary.ID));
 		}
 
 		/// <summary>

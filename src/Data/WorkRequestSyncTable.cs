@@ -24,7 +24,7 @@ namespace RapidServiceRequest.Data
 
         /// <summary>
         /// Creates the request remotely when it has no received ID yet, otherwise updates it. Every
-        /// path leaves LocalStatus persisted: NotSubmitted when offline, Received on success, Error
+        /// path leaves LocalStatus persisted: Resend when offline, SendSuccess on success, SendError
         /// on a service error or exception.
         /// </summary>
         public async Task<WorkRequestPostResultDto> InsertOrUpdateItemRemote(WorkRequestSync record, List<UiSetting> uiSettings)
@@ -32,7 +32,7 @@ namespace RapidServiceRequest.Data
             if (!dataProvider.WorkRequestsRemoteService.IsConnected)
             {
                 // Marked and saved before throwing so the record stays pending for a later retry.
-                record.LocalStatus = (int)WorkRequestSync.LocalStatuses.NotSubmitted;
+                record.LocalStatus = WorkRequestSyncStatus.Resend;
                 UpdateItemLocal(record);
                 throw new NoNetworkConnectionException();
             }
@@ -55,12 +55,12 @@ namespace RapidServiceRequest.Data
                     // The returned job ID is kept so later submissions of this record go through
                     // Update instead of creating a duplicate.
                     record.LocalReceivedID = resultDto.JobID;
-                    record.LocalStatus = (int)WorkRequestSync.LocalStatuses.Received;
+                    record.LocalStatus = WorkRequestSyncStatus.SendSuccess;
                     UpdateItemLocal(record);
                 }
                 else
                 {
-                    record.LocalStatus = (int)WorkRequestSync.LocalStatuses.Error;
+                    record.LocalStatus = WorkRequestSyncStatus.SendError;
                     UpdateItemLocal(record);
                 }
 
@@ -69,7 +69,7 @@ namespace RapidServiceRequest.Data
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex?.Message);
-                record.LocalStatus = (int)WorkRequestSync.LocalStatuses.Error;
+                record.LocalStatus = WorkRequestSyncStatus.SendError;
                 UpdateItemLocal(record);
                 // The status is saved first, then the exception is rethrown to the caller.
                 throw ex;
@@ -111,7 +111,7 @@ namespace RapidServiceRequest.Data
 
             // ToList materialises the query before the loop so rows are not deleted while the
             // table is being read.
-            foreach (WorkRequestSync item in Table.Where(p => p.LocalReceivedID != null && p.LocalStatus == (int)WorkRequestSync.LocalStatuses.Received).ToList().Where(p => receivedIds.Contains(p.LocalReceivedID.Value)))
+            foreach (WorkRequestSync item in Table.Where(p => p.LocalReceivedID != null && p.LocalStatus == WorkRequestSyncStatus.SendSuccess).ToList().Where(p => receivedIds.Contains(p.LocalReceivedID.Value)))
             {
                 DeleteItemLocal(item);
             }
@@ -129,9 +129,9 @@ namespace RapidServiceRequest.Data
 
         public List<WorkRequestSync> GetForJobsite(int jobsiteId)
         {
-            // Only New and Error requests are returned, i.e. those still editable or awaiting
+            // Only Draft and SendError requests are returned, i.e. those still editable or awaiting
             // resubmission.
-            return Table.Where(p => p.LocalJobsiteID != null && p.LocalJobsiteID == jobsiteId && (p.LocalStatus == (int)WorkRequestSync.LocalStatuses.New || p.LocalStatus == (int)WorkRequestSync.LocalStatuses.Error)).ToList();
+            return Table.Where(p => p.LocalJobsiteID != null && p.LocalJobsiteID == jobsiteId && (p.LocalStatus == WorkRequestSyncStatus.Draft || p.LocalStatus == WorkRequestSyncStatus.SendError)).ToList();
         }
     }
 }

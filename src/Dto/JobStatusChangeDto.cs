@@ -12,5 +12,6 @@ namespace RapidServiceRequest.Dto
         public DateTime? UpdateDate { get; set; }
         public string JobName { get; set; }
         public int ClientID { get; set; }
+        public int UserID { get; set; }
     }
 }

@@ -78,10 +78,10 @@ namespace RapidServiceRequest.Dto
         public AutoCompleteItem ToAutoCompleteItem()
         {
             return new AutoCompleteItem(
-                key: Value,
-                value: Value,
-                entity: this,
-                isFromManualInput: IsFromManualInput);
+                displayText: Value,
+                queryText: Value,
+                selectionObject: this,
+                useDefaultIcon: IsFromManualInput);
         }
     }
 }

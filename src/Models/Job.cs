@@ -7,7 +7,6 @@ using SQLite;
 using RapidServiceRequest.Resx;
 using Xamarin.Essentials;
 using RapidServiceRequest.Common;
-using RapidServiceRequest.Enums;
 using RapidServiceRequest.Extensions;
 
 namespace RapidServiceRequest.Models

@@ -11,7 +11,6 @@ using RapidServiceRequest.Extensions;
 using Xamarin.Essentials;
 using RapidServiceRequest.Dto;
 using System;
-using RapidServiceRequest.Enums;
 
 namespace RapidServiceRequest.Models
 {

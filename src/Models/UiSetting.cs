@@ -1,4 +1,4 @@
-using RapidServiceRequest.Common.DateTimeUtil;
+using static RapidServiceRequest.Common.DateTimeUtil;
 using RapidServiceRequest.Data;
 using RapidServiceRequest.Dto;
 using RapidServiceRequest.Extensions;

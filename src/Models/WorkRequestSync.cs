@@ -31,7 +31,7 @@ namespace RapidServiceRequest.Models
         public int? LocalEquipmentSizeID { get; set; }
         
         [Column("local_status")]
-        public int LocalStatus { get; set; } // 0 = None, 1 = Saved, 2 = Pending Sync, 3 = Sync Error, 4 = Waiting for Server Sync, 5 = Synced
+        public int LocalStatus { get; set; } // A WorkRequestSyncStatus: 0 = Draft, 1 = Resend (waiting to be sent), 2 = SendError, 3 = SendSuccess
         
         [Column("local_received_id")]
         public int? LocalReceivedID { get; set; }
@@ -168,7 +168,7 @@ namespace RapidServiceRequest.Models
                     // through GetValue is therefore UTC, not local time.
                     if (val is DateTime)
                     {
-                        val = ((DateTime)val).LocalToUtc();
+                        val = DateTimeUtil.LocalToUtc((DateTime)val);
                     }
 
                     // A null cast result stores null, which clears any value set earlier. It does
@@ -211,7 +211,7 @@ namespace RapidServiceRequest.Models
             var val = field.UiSetting.ValueCast(field.Value);
             if (val is DateTime)
             {
-                val = ((DateTime)val).LocalToUtc();
+                val = DateTimeUtil.LocalToUtc((DateTime)val);
             }
 
             prop.SetValue(this, val?.ToString());

@@ -1,7 +1,6 @@
 namespace RapidServiceRequest.Views {
     using Common;
     using Controls;
-    using Helpers;
     using Home;
     using Jobsites;
     using ViewModels;

@@ -1,27 +1,21 @@
-using RapidServiceRequest.Constants;
-using RapidServiceRequest.Exceptions;
-using RapidServiceRequest.Handler.UI;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.Views.Controls;
-using RapidServiceRequest.Views.Dialog;
-using RapidServiceRequest.Views.Modal;
 using System.ComponentModel;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RapidServiceRequest.Handler.Auth;
 using Xamarin.Essentials;
 
 namespace RapidServiceRequest.Views
 {
-    [DesignTimeVisible(false)]
     public partial class ResetPasswordPage : RSRPage
     {
-        public ResetPasswordPage()
-        {
-            InitializeComponent();
-        }
+        private Label BackButton, IconLabel, TextLabel, HelpButton;
+        private StackLayout BackContainer, UsernameForm;
+        private Frame MainFrame;
+        private Grid MainContainer;
+        private RadEntry txb_Username, txb_VerificationCode, txb_Password, txb_ConfirmPassword;
 
         /// <summary>
         /// Builds the whole page in code. The controls for all three steps exist at once, and each
@@ -42,7 +36,7 @@ namespace RapidServiceRequest.Views
                 {
                     new Setter { Property = Frame.HasShadowProperty, Value = true },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0) },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) },
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = AppResource<object>("AppPrimaryColor") },
                     new Setter { Property = VisualElement.HeightRequestProperty, Value = 50d },
                     new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand }
@@ -92,7 +86,7 @@ namespace RapidServiceRequest.Views
             {
                 Setters =
                 {
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0, 2, 0, 2) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0, 2, 0, 2) },
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White }
                 }
             });

@@ -3,7 +3,6 @@ namespace RapidServiceRequest.ViewModels.Home
     #region Using Directives
 
     using RapidServiceRequest.Common;
-    using RapidServiceRequest.Constants;
     using RapidServiceRequest.Data;
     using RapidServiceRequest.Models;
     using RapidServiceRequest.Resx;
@@ -102,7 +101,7 @@ namespace RapidServiceRequest.ViewModels.Home
 
             try
             {
-                await appData.JobTable.UpdateStatusLocalAndRemote(item.Job, JobStatus.Confirmed, "Confirmed");
+                await appData.JobTable.UpdateStatusLocalAndRemote(item.Job, (int)Views.Home.JobStatus.Confirmed, "Confirmed");
                 // The item is removed only after the status update returns without an exception.
                 PendingConfirmationJobs.Remove(item);
                 OnPropertyChanged(nameof(PendingConfirmationJobs));

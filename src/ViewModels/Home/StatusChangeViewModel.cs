@@ -3,7 +3,6 @@ namespace RapidServiceRequest.ViewModels.Home
     #region Using Directives
 
     using RapidServiceRequest.Common;
-    using RapidServiceRequest.Constants;
     using RapidServiceRequest.Data;
     using RapidServiceRequest.Dto;
     using RapidServiceRequest.Models;

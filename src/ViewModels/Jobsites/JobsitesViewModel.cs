@@ -3,7 +3,6 @@ namespace RapidServiceRequest.ViewModels.Jobsites
     #region Using Directives
 
     using RapidServiceRequest.Common;
-    using RapidServiceRequest.Constants;
     using RapidServiceRequest.Data;
     using RapidServiceRequest.Models;
     using RapidServiceRequest.Resx;
@@ -91,7 +90,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
 
                 // The sync call is not awaited, so IsBusy is cleared as soon as it is started and
                 // exceptions raised later inside the sync do not reach this catch.
-                RSRApp.Instance.SynchronizationProcessor.TrySyncUserData(suppressRateAppDialog: false, ManualSyncType.Jobsites);
+                RSRApp.Instance.SynchronizationProcessor.TrySyncUserData(false, ManualSyncType.Jobsites);
             }
             catch (Exception ex)
             {

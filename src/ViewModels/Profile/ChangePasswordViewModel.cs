@@ -4,7 +4,7 @@ using RapidServiceRequest.Data;
 using RapidServiceRequest.Dto;
 using RapidServiceRequest.Models;
 using RapidServiceRequest.Resx;
-using RapidServiceRequest.Util;
+using RapidServiceRequest.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Threading.Tasks;

@@ -5,7 +5,6 @@ using RapidServiceRequest.Dto;
 using RapidServiceRequest.Extensions;
 using RapidServiceRequest.Models;
 using RapidServiceRequest.Resx;
-using RapidServiceRequest.Util;
 using RapidServiceRequest.Views;
 using System;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using RapidServiceRequest.Views;
 using RapidServiceRequest.Extensions;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.Models;
-using RapidServiceRequest.State.LocalStorage;
 
 using LoadingDialogView = RapidServiceRequest.Views.Controls.LoadingDialogView;
 

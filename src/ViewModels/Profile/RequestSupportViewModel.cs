@@ -3,14 +3,11 @@ using RapidServiceRequest.Common;
 using RapidServiceRequest.Data;
 using RapidServiceRequest.Dto;
 using RapidServiceRequest.Resx;
-using RapidServiceRequest.Services.RemoteService.Email;
-using RapidServiceRequest.Util;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using RapidServiceRequest.Views.Controls;
 using System;
-using RapidServiceRequest.Dto.Data;
 using RapidServiceRequest.Extensions;
 using RapidServiceRequest.ViewModels.Dialogs;
 

@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using RapidServiceRequest.Data;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.ViewModels.Dialogs;
-using RapidServiceRequest.ViewModels.Forms;
 using RapidServiceRequest.Views.Controls;
 using RapidServiceRequest.Dto;
 using RapidServiceRequest.Services;

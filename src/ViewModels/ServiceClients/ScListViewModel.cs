@@ -2,7 +2,6 @@ using RapidServiceRequest.Common;
 using RapidServiceRequest.Data;
 using RapidServiceRequest.Dto;
 using RapidServiceRequest.Models;
-using RapidServiceRequest.State.LocalStorage;
 using RapidServiceRequest.Views;
 using System;
 using System.Linq;
@@ -90,7 +89,7 @@ namespace RapidServiceRequest.ViewModels.ServiceClients
 				IsBusy = true;
                 // Starts a sync of service clients; the list is not reloaded here, and IsBusy is
                 // cleared as soon as this call returns.
-                RSRApp.Instance.SynchronizationProcessor.TrySyncUserData(false, ManualSyncType.ServiceClient);
+                RSRApp.Instance.SynchronizationProcessor.TrySyncUserData(false, ManualSyncType.ServiceClients);
             }
             catch (Exception ex)
             {

@@ -287,14 +287,14 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
             // Pending and Error sync records are paired with their service client by both client
             // and contractor ID; ServiceClient is null when no match exists.
             var pendingJobs  = appData.WorkRequestSyncTable
-                                       .GetAllInStatus(WorkRequestSyncStatus.Pending)
+                                       .GetAllInStatus(WorkRequestSyncStatus.Resend)
                                        .Select(p => new { Request = p, ServiceClient = serviceClients.FirstOrDefault(t => t.ServiceClientID == p.LocalServiceClientID && 
                                                                                                                          t.ContractorID == p.LocalServiceClientContractorID) })
                                        .Select(p => new PendingRequestViewModel(DeletePendingJobTappedFunction, p.Request, p.ServiceClient))
                                        .ToList();
 
             var pendingErrorJobs = appData.WorkRequestSyncTable
-                                           .GetAllInStatus(WorkRequestSyncStatus.Error)
+                                           .GetAllInStatus(WorkRequestSyncStatus.SendError)
                                            .Select(p => new { Request = p, ServiceClient = serviceClients.FirstOrDefault(t => t.ServiceClientID == p.LocalServiceClientID &&
                                                                                                                               t.ContractorID == p.LocalServiceClientContractorID) })
                                            .Select(p => new PendingRequestViewModel(DeletePendingJobTappedFunction, p.Request, p.ServiceClient))

@@ -107,7 +107,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
             // A new draft always starts from the resolved client's IDs. Jobsite and equipment IDs
             // are set only when those are given.
-            EditRecord = new WorkRequestSync() { LocalServiceClientID = ServiceClient.ServiceClientID, LocalServiceClientContractorID = ServiceClient.ContractorID, LocalStatus = (int)WorkRequestStatus.Draft };
+            EditRecord = new WorkRequestSync() { LocalServiceClientID = ServiceClient.ServiceClientID, LocalServiceClientContractorID = ServiceClient.ContractorID, LocalStatus = WorkRequestSyncStatus.Draft };
             if (jobsite != null)
             {
                 Jobsite = jobsite;
@@ -409,7 +409,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
                     IsBusy = false;
                 }
                 // Any user edit returns the record to Draft, including one that was sent before.
-                EditRecord.LocalStatus = (int)WorkRequestStatus.Draft;
+                EditRecord.LocalStatus = WorkRequestSyncStatus.Draft;
                 HasChanges = true;
             }
             else if (args.PropertyName == nameof(WorkRequestField.IsValid))

@@ -17,7 +17,7 @@ namespace RapidServiceRequest.Views.Auth
 		/// One template instance is shared by every tab header, so the content factory must build
 		/// fresh views on each call and hold no per-tab state.
 		/// </summary>
-		private static readonly ControlTemplate TabHeaderTemplate = new ControlTemplate(CreateTabHeaderContent);
+		internal static readonly ControlTemplate TabHeaderTemplate = new ControlTemplate(CreateTabHeaderContent);
 
 		private async void OnMessageReceived(object sender, MessageWithTitle arg)
 			=> await DisplayAlert(arg.Title, arg.Message, AppResources.OkCapitalized);

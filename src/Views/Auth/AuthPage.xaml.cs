@@ -180,8 +180,7 @@ namespace RapidServiceRequest.Views.Auth
         {
             await RSRApp.Instance.NavigationService.NavigateAsync(
                 AppPageKey.ResetPasswordPage,
-                TransitionType.SlideFromRight,
-                addToBackStack: true
+                TransitionType.SlideFromRight
             );
         }
 

@@ -126,7 +126,7 @@ namespace RapidServiceRequest.Views.Controls
              {
                  var needsInvalidation = false;
                  e.Apply(
-                     onAdd: (item, index, _) =>
+                     insert: (item, index, _) =>
                     {
                         if (!this.IsInVisibleBounds(index))
                             return;
@@ -139,7 +139,7 @@ namespace RapidServiceRequest.Views.Controls
                          this.CollectionContainer.Children.Insert(index, this.CreateChild(item));
                          needsInvalidation = true;
                     },
-                     onRemove: (item, index) =>
+                     removeAt: (item, index) =>
                      {
                          // Collapsed, an index past the shown children refers to an item that was
                          // never rendered, so there is nothing to remove.
@@ -159,7 +159,7 @@ namespace RapidServiceRequest.Views.Controls
                          }
                          needsInvalidation = true;
                      },
-                     onReset: () =>
+                     reset: () =>
                      {
                          // UpdateView rebuilds the container and refreshes the action buttons
                          // itself, so the shared invalidation below is skipped.

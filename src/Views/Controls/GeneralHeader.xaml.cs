@@ -215,7 +215,7 @@ namespace RapidServiceRequest.Views.Controls
                     return (double)Resources["HeaderIconSizeMaterial"];
                 case IconFontType.AwesomeRegular:
                 case IconFontType.AwesomeSolid:
-                case IconFontType.AwesomeBrand:
+                case IconFontType.AwesomeBrands:
                     return (double)Resources["HeaderIconSizeAwesome"];
                 default:
                     return 0;

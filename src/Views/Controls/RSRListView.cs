@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using RapidServiceRequest.Enums;
 
 namespace RapidServiceRequest.Views.Controls
 {

@@ -1,5 +1,4 @@
 using RapidServiceRequest.Common;
-using RapidServiceRequest.Common.Messaging;
 using RapidServiceRequest.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -7,11 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using RapidServiceRequest.Common;
-using RapidServiceRequest.Data.Managers;
-using RapidServiceRequest.Data.Shared;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.Views.Controls;
-using RapidServiceRequest.Views.Controls.SettingsPage;
 using RapidServiceRequest.ViewModels;
 
 namespace RapidServiceRequest.Views.Home

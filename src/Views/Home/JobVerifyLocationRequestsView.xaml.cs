@@ -4,7 +4,6 @@ using System.Windows.Input;
 using RapidServiceRequest.Common;
 using RapidServiceRequest.Models;
 using RapidServiceRequest.Resx;
-using RapidServiceRequest.ViewModels.Common;
 using RapidServiceRequest.ViewModels.Home;
 using RapidServiceRequest.ViewModels.WorkRequests;
 using Xamarin.Forms;
@@ -149,6 +148,12 @@ namespace RapidServiceRequest.Views.Home
         {
             internal object[] parentValues;
             internal JobVerifyLocationRequestsView root;
+
+            internal object LoadDataTemplate() => JobCardTemplate.Create(
+                typeof(JobVerifyLocationRequestsViewModel),
+                nameof(JobVerifyLocationRequestsViewModel.ItemTapCommand),
+                AppResources.VerifyLocationCapitalized,
+                root.VerifyButton_Tapped);
         }
     }
 }

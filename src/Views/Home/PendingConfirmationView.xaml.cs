@@ -61,6 +61,12 @@ namespace RapidServiceRequest.Views.Home
             Content = jobsLayout;
         }
 
+        private object LoadDataTemplate() => JobCardTemplate.Create(
+            typeof(ViewModels.Home.PendingConfirmationViewModel),
+            nameof(ViewModels.Home.PendingConfirmationViewModel.ViewJobCommand),
+            Resx.AppResources.ConfirmCapitalized,
+            ConfirmButton_Tapped);
+
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only a change to the job list is forwarded, so the count and its visibility flag are

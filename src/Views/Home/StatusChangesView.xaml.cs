@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 using RapidServiceRequest.ViewModels.Home;
 using RapidServiceRequest.Views.Controls;
-using RapidServiceRequest.Styles;
 
 namespace RapidServiceRequest.Views.Home
 {
@@ -27,7 +26,7 @@ namespace RapidServiceRequest.Views.Home
 
         public static readonly BindableProperty StatusStylesProperty = BindableProperty.Create(
             nameof(StatusStyles), typeof(List<StatusChangeStyle>), typeof(StatusChangesView), null, BindingMode.TwoWay);
-        public List<StatusChangeStyle> StatusStyles { get; set; }
+        public List<StatusChangeStyle> StatusStyles { get => (List<StatusChangeStyle>)GetValue(StatusStylesProperty); set => SetValue(StatusStylesProperty, value); }
 
         public StatusChangesView()
         {
@@ -35,7 +34,7 @@ namespace RapidServiceRequest.Views.Home
 
             // The view model is the BindingContext, so the stack's ItemsSource binding resolves
             // StatusChangeCollection from it.
-            BindingContext = viewModel = new StatusChangeViewModel(Data);
+            BindingContext = viewModel = new StatusChangeViewModel(App.Data);
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 

@@ -32,7 +32,7 @@ namespace RapidServiceRequest.Views.Jobsites
 
 			// The view model raises this for the empty-list link, so it opens the same blank add
 			// form as the floating button.
-			addNewCommand = new Command(delegate
+			addNewCommand = new Command(() =>
 			{
 				SendCommand(this, new ShowAddEditJobsiteUICommand(UICommandType.ShowAddEditJobsite, new Models.Jobsite()));
 			});

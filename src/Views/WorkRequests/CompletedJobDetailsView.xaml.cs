@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using RapidServiceRequest.Common;
-using static RapidServiceRequest.Common.Logging;
 using RapidServiceRequest.Services;
 using RapidServiceRequest.Views.Controls;
 using RapidServiceRequest.ViewModels.WorkRequests;
@@ -51,7 +50,7 @@ namespace RapidServiceRequest.Views.WorkRequests
         {
             // Whether back is consumed depends on NavigateBackwards; marking Handled from its
             // result lets an unhandled back pass on to the rest of the route.
-            arg.Handled = this.NavigateBackwards();
+            arg.Handled = this.NavigateBackwards(this);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace RapidServiceRequest.Views.WorkRequests
                 {
                     // The UI is refreshed only after both local and remote updates succeed; on
                     // failure the screen keeps its old state.
-                    await App.Data.JobTable.UpdateStatusLocalAndRemote(viewModel.Job, JobStatus.Confirmed, "Confirmed");
+                    await App.Data.JobTable.UpdateStatusLocalAndRemote(viewModel.Job, (int)Home.JobStatus.Confirmed, "Confirmed");
                     viewModel.NotifyUIChanges();
                     ShowHideActionsContainer();
                 }

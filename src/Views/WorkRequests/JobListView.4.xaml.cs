@@ -1,4 +1,3 @@
-using RapidServiceRequest.Enums;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.ViewModels;
 using RapidServiceRequest.Views.Controls;
@@ -8,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RapidServiceRequest.Views.WorkRequests
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobListView : RSRScreenContentView
     {
 		#region small controls/styles for tabs

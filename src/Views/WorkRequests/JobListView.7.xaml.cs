@@ -1,13 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RapidServiceRequest.Helpers;
 using RapidServiceRequest.Resx;
 using RapidServiceRequest.Views.Controls;
 using RapidServiceRequest.ViewModels.WorkRequests;
 
 namespace RapidServiceRequest.Views.WorkRequests
 {
-    [XamlFilePath("Views\\WorkRequests\\JobListView.xaml")]
     public partial class JobListView : RSRScreenContentView
     {
         private DataTemplate CreatePendingTabHeaderTemplate()

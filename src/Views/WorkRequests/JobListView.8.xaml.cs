@@ -7,6 +7,9 @@ namespace RapidServiceRequest.Views.WorkRequests
     {
         private sealed partial class br
         {
+            internal object[] parentValues;
+            internal JobListView root;
+
             /// <summary>
             /// Builds one pending-job row: a ViewCell whose SwipeView holds a left-side delete item
             /// over a framed job tile. Every value is bound against the row's binding context, so

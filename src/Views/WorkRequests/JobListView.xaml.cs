@@ -24,6 +24,8 @@ namespace RapidServiceRequest.Views.WorkRequests
         public JobListView()
         {
             InitializeComponent();
+            var pendingTemplate = new br { root = this, parentValues = new object[] { this } };
+            PendingListView.ItemTemplate = new DataTemplate(pendingTemplate.LoadDataTemplate);
             BindingContext = viewModel = new JobListViewModel(RSRApp.Instance.Data);
         }
 

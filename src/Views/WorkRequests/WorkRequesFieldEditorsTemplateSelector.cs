@@ -35,19 +35,19 @@ namespace RapidServiceRequest.Views.WorkRequests
             switch (castedField.Type)
             {
                 // A template property that was never set returns null for its type.
-                case Common.Codes.WorkRequestFieldType.SingleSelectionDropdown:
+                case WorkRequestFieldType.ListSelection:
                     return ListSelectionTemplate;
-                case Common.Codes.WorkRequestFieldType.Date:
+                case WorkRequestFieldType.DatePicker:
                     return DatePickerTemplate;
-                case Common.Codes.WorkRequestFieldType.Time:
+                case WorkRequestFieldType.TimePicker:
                     return TimePickerTemplate;
-                case Common.Codes.WorkRequestFieldType.Boolean:
+                case WorkRequestFieldType.Switch:
                     return SwitchTemplate;
-                case Common.Codes.WorkRequestFieldType.Text:
+                case WorkRequestFieldType.EntryInput:
                     return EntryInputTemplate;
-                case Common.Codes.WorkRequestFieldType.OptionGroup:
+                case WorkRequestFieldType.OptionGroup:
                     return OptionGroupTemplate;
-                case Common.Codes.WorkRequestFieldType.Label:
+                case WorkRequestFieldType.Label:
                     return LabelTemplate;
                 default:
                     throw new Exception("invalid item type");

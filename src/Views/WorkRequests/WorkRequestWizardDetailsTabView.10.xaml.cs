@@ -63,13 +63,13 @@ namespace RapidServiceRequest.Views.WorkRequests
                 var radBorder = new Telerik.XamarinForms.Primitives.RadBorder
                 {
                     StyleId = "Container",
-                    Style = (Style)Application.Current.Resources["WizardBorder"]
+                    Style = (Style)FindTemplateResource("WizardBorder")
                 };
                 // The border color follows FieldState through the shared converter, so validation
                 // state shows on the frame without any code in this view.
                 radBorder.SetBinding(Telerik.XamarinForms.Primitives.RadBorder.BorderColorProperty,
                     new Binding("FieldState",
-                        converter: (IValueConverter) Application.Current.Resources["FieldStateToBorderColorConverter"]));
+                        converter: (IValueConverter) FindTemplateResource("FieldStateToBorderColorConverter")));
 
                 var entry = new RadEntry
                 {
@@ -84,12 +84,12 @@ namespace RapidServiceRequest.Views.WorkRequests
                 // The converter sits between the entry text and Value, so a cleared entry reaches
                 // the model through StringEmptyToNullConverter rather than as raw text.
                 entry.SetBinding(RadEntry.TextProperty,
-                    new Binding("Value", converter: (IValueConverter) Application.Current.Resources["StringEmptyToNullConverter"]));
+                    new Binding("Value", converter: (IValueConverter) FindTemplateResource("StringEmptyToNullConverter")));
                 entry.SetBinding(RadEntry.WatermarkTextProperty, "WatermarkText");
 
                 var wizardInputLayout = new StackLayout
                 {
-                    Style = (Style) Application.Current.Resources["FieldDisplayContainer"],
+                    Style = (Style) FindTemplateResource("FieldDisplayContainer"),
                     Children = { entry }
                 };
 

@@ -1,9 +1,5 @@
 using RapidServiceRequest.Models;
-using RapidServiceRequest.Models.Enums;
-using RapidServiceRequest.Service;
-using RapidServiceRequest.Service.Dto;
 using RapidServiceRequest.ViewModels.WorkRequests;
-using RapidServiceRequest.Views.Events;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

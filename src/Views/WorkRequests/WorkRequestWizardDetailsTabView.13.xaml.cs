@@ -210,7 +210,7 @@ namespace RapidServiceRequest.Views.WorkRequests
                         cardGrid.Children.Add((View) previewStack);
                         {
                             Grid tooltipGrid = new Grid();
-                            ((BindableObject) tooltipGrid).SetValue(Layout.PaddingProperty, (object) new Thickness(8.0, 0.0, 8.0, 0.0));
+                            ((BindableObject) tooltipGrid).SetValue(Xamarin.Forms.Layout.PaddingProperty, (object) new Thickness(8.0, 0.0, 8.0, 0.0));
                             tooltipGrid.BackgroundColor = (Color) new StaticResourceExtension()
                             {
                                 Key = "AppPrimaryColor"

@@ -50,7 +50,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 			var fieldDisplayContainer = new Style(typeof(StackLayout));
 			fieldDisplayContainer.Setters.Add(new Setter { Property = StackLayout.OrientationProperty, Value = StackOrientation.Vertical });
 			fieldDisplayContainer.Setters.Add(new Setter { Property = StackLayout.SpacingProperty, Value = 0d });
-			fieldDisplayContainer.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(8d, 0d, 8d, 0d) });
+			fieldDisplayContainer.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(8d, 0d, 8d, 0d) });
 			fieldDisplayContainer.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White });
 			Resources.Add("FieldDisplayContainer", fieldDisplayContainer);
 
@@ -60,7 +60,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 			wizardBorder.Setters.Add(new Setter { Property = RadBorder.CornerRadiusProperty, Value = new Thickness(4d) });
 			wizardBorder.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
 			wizardBorder.Setters.Add(new Setter { Property = RadBorder.BorderColorProperty, Value = AppResource("AppPrimaryColor") });
-			wizardBorder.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0d) });
+			wizardBorder.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0d) });
 			Resources.Add("WizardBorder", wizardBorder);
 
 			var dateTimePlaceholderStyle = new Style(typeof(Label));

@@ -103,7 +103,7 @@ namespace RapidServiceRequest.Views.WorkRequests
                 radStackLayoutFieldDate.Children.Add(radDatePicker);
                 radGridFieldDate.Children.Add(radStackLayoutFieldDate);
 
-                tooltipGrid.SetValue(Layout.PaddingProperty, new Thickness(8, 0, 8, 0));
+                tooltipGrid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(8, 0, 8, 0));
                 tooltipGrid.BackgroundColor = (Color)FindStaticResource("AppPrimaryColor", VisualElement.BackgroundColorProperty, nameScope, tooltipGrid, radGridFieldDate, Container, fieldGrid, __rootgrid);
                 // The tooltip is added to the same grid after the picker, in the same cell with no
                 // row or column. Later children draw on top, so when open it covers the picker,

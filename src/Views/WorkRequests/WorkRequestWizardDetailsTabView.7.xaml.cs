@@ -72,14 +72,14 @@ namespace RapidServiceRequest.Views.WorkRequests
 
                 // The border colour follows FieldState through the shared converter, so validation
                 // state shows on the frame rather than on the picker itself.
-                Container.SetBinding(RadBorder.BorderColorProperty, new Binding("FieldState", converter: (IValueConverter)Application.Current.Resources["FieldStateToBorderColorConverter"]));
-                Container.Style = (Style)Application.Current.Resources["WizardBorder"];
+                Container.SetBinding(RadBorder.BorderColorProperty, new Binding("FieldState", converter: (IValueConverter)root.FindTemplateResource("FieldStateToBorderColorConverter")));
+                Container.Style = (Style)root.FindTemplateResource("WizardBorder");
 
                 Grid borderContent = new Grid();
 
                 StackLayout pickerLayout = new StackLayout
                 {
-                    Style = (Style)Application.Current.Resources["FieldDisplayContainer"]
+                    Style = (Style)root.FindTemplateResource("FieldDisplayContainer")
                 };
 
                 // "t" is the short time pattern of the current culture, used both for the shown
@@ -87,9 +87,9 @@ namespace RapidServiceRequest.Views.WorkRequests
                 RadTimePicker timePicker = new RadTimePicker
                 {
                     AreSpinnerHeadersVisible = true,
-                    DisplayLabelStyle = (Style)Application.Current.Resources["DateTimeDisplayStyle"],
+                    DisplayLabelStyle = (Style)root.FindTemplateResource("DateTimeDisplayStyle"),
                     DisplayStringFormat = "t",
-                    PlaceholderLabelStyle = (Style)Application.Current.Resources["DateTimePlaceholderStyle"],
+                    PlaceholderLabelStyle = (Style)root.FindTemplateResource("DateTimePlaceholderStyle"),
                     SpinnerFormat = "t"
                 };
                 // IsActive drives IsEnabled, so an inactive row still shows its value but cannot
@@ -98,7 +98,7 @@ namespace RapidServiceRequest.Views.WorkRequests
                 timePicker.SetBinding(RadPickerBase.PlaceholderProperty, new Binding("WatermarkText"));
                 // The picker works on a time value while the row exposes Value; the converter does
                 // both directions, so a two-way edit depends on its ConvertBack.
-                timePicker.SetBinding(RadTimePicker.TimeProperty, new Binding("Value", converter: (IValueConverter)Application.Current.Resources["RadTimePickerValueToDateTimeConverter"]));
+                timePicker.SetBinding(RadTimePicker.TimeProperty, new Binding("Value", converter: (IValueConverter)root.FindTemplateResource("RadTimePickerValueToDateTimeConverter")));
 
                 PickerPopupSelectorSettings selectorSettings = new PickerPopupSelectorSettings();
                 // The popup header reuses the placeholder text, keeping the field name visible

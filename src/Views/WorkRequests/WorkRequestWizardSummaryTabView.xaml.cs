@@ -27,7 +27,7 @@ namespace RapidServiceRequest.Views.WorkRequests
             // depending on the status of the work request, 
             // the user either is submitting a new work request
             // or is viewing a submitted work request
-            if(this.viewModel.EditRecord.LocalStatus == Common.Codes.WorkRequestStatus.Submitted || this.viewModel.EditRecord.LocalStatus == Common.Codes.WorkRequestStatus.InProgress)
+            if(this.viewModel.EditRecord.LocalStatus == Models.WorkRequestSyncStatus.Resend || this.viewModel.EditRecord.LocalStatus == Models.WorkRequestSyncStatus.SendSuccess)
             {
                 // Each call swaps one flag within its group, so only one action flag and one back
                 // flag remain set. Submitted and in-progress requests get no send action, only

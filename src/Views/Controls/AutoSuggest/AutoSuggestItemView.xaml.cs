@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using RapidServiceRequest.Extensions;
-using RapidServiceRequest.Interfaces;
 using RapidServiceRequest.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
