@@ -28,11 +28,7 @@ namespace RapidServiceRequest.Host
             var app = await Device.InvokeOnMainThreadAsync(() =>
             {
                 var created = new RSRApp();
-                Application.Current = created;
-                created.SendStart();
-                var page = created.MainPage;
-                page.Layout(new Rectangle(0, 0, 400, 800));
-                ((IPageController)page).SendAppearing();
+                Platform.LoadApplication(created);
                 return created;
             });
 

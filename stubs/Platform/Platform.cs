@@ -47,6 +47,38 @@ namespace RapidServiceRequest.Droid
             }
         }
 
+        /// <summary>
+        /// What the Android head's LoadApplication does, on the main thread: the app starts and its
+        /// page is laid out on a phone-sized screen and appears.
+        /// </summary>
+        public static void LoadApplication(Application app)
+        {
+            Alerts.Attach(app);
+            // A new root page replaces the shown one, as the activity's content view does.
+            app.PropertyChanging += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null)
+                {
+                    ((IPageController)app.MainPage).SendDisappearing();
+                }
+            };
+            app.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    Show(app.MainPage);
+                }
+            };
+            app.SendStart();
+            Show(app.MainPage);
+        }
+
+        private static void Show(Page page)
+        {
+            page.Layout(new Rectangle(0, 0, 400, 800));
+            ((IPageController)page).SendAppearing();
+        }
+
         internal static void OnUnhandledException(Exception exception)
         {
             var handler = UnhandledException;
