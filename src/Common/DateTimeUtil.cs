@@ -11,7 +11,7 @@ namespace RapidServiceRequest.Common
         /// Reads dt as wall-clock time in timeZone (device zone when null) and returns the UTC
         /// wall-clock time, with Kind ignored.
         /// </summary>
-        public static DateTime LocalToUtc(DateTime dt, string timeZone = null)
+        public static DateTime LocalToUtc(this DateTime dt, string timeZone = null)
         {
             var dT = GetZonedDateTimeFromDateTime(dt, timeZone);
             // InZoneLeniently maps skipped or repeated local times during DST changes to a valid

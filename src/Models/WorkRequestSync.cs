@@ -168,7 +168,7 @@ namespace RapidServiceRequest.Models
                     // through GetValue is therefore UTC, not local time.
                     if (val is DateTime)
                     {
-                        val = DateTimeUtil.LocalToUtc((DateTime)val);
+                        val = ((DateTime)val).LocalToUtc();
                     }
 
                     // A null cast result stores null, which clears any value set earlier. It does
@@ -211,7 +211,7 @@ namespace RapidServiceRequest.Models
             var val = field.UiSetting.ValueCast(field.Value);
             if (val is DateTime)
             {
-                val = DateTimeUtil.LocalToUtc((DateTime)val);
+                val = ((DateTime)val).LocalToUtc();
             }
 
             prop.SetValue(this, val?.ToString());

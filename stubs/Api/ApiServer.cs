@@ -206,7 +206,7 @@ public static class ApiServer
                 .Select(x => new
                 {
                     x.c.JobID, x.c.StatusID, x.c.PrevStatusID, StatusStr = ApiState.StatusNames.GetValueOrDefault(x.c.StatusID),
-                    PrevStatusStr = ApiState.StatusNames.GetValueOrDefault(x.c.PrevStatusID), x.c.UpdateDate, JobName = x.job.JobsiteName, x.c.ClientID
+                    PrevStatusStr = ApiState.StatusNames.GetValueOrDefault(x.c.PrevStatusID), x.c.UpdateDate, JobName = x.job.JobsiteName, x.c.ClientID, UserID = id
                 }).ToList();
         }));
 
