@@ -18,8 +18,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
     public class AddEditJobsiteViewModel: BaseEditViewModel
 	{
         /// <summary>
-        /// Holds the same instance as Jobsite, so IsAddressModified mostly compares the record with
-        /// itself. Only values rebuilt through name lookups can differ.
+        /// A copy of the record as it was loaded, which IsAddressModified compares the edits with.
         /// </summary>
         private Jobsite originalJobsite;
 
@@ -176,7 +175,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
 
             // Records the starting point and resets HasChanges. The handlers fired above by
             // assignment may have set it.
-            originalJobsite = jobsite;
+            originalJobsite = jobsite.Clone();
             HasChanges = false;
         }
 

@@ -58,6 +58,7 @@ namespace RapidServiceRequest.Views.WorkRequests
             var isShownFromValidScreen =
                 sender?.GetType() == typeof(JobListView)
                 || sender?.GetType() == typeof(Jobsites.JobsiteDetailView)
+                || sender?.GetType() == typeof(Jobsites.JobsiteRequestsTabView)
                 || sender?.GetType() == typeof(Equipment.EquipmentView)
                 || sender?.GetType() == typeof(Equipment.EquipmentDetailView)
                 || sender?.GetType() == typeof(ServiceClients.ScDetailView);
