@@ -93,9 +93,9 @@ namespace RapidServiceRequest
                 return false;
             }
 
-            // Runs only on a successful logout, yet StopSync checks IsLoggedIn, so when Logout has
-            // cleared the login state this call does not reach the processor.
-            this.StopSync();
+            // Runs only on a successful logout. StopSync checks IsLoggedIn, which Logout has already
+            // cleared, so the processor is stopped directly.
+            this.SynchronizationProcessor.Stop();
 
             Preferences.Set("last_used_username", lastUserName);
 

@@ -39,6 +39,7 @@ namespace RapidServiceRequest.Tests
 
         private static void Rethrow(Exception e) => Console.Error.WriteLine("main thread: " + e);
 
+        /// <summary>The page shown; from the test thread only (it waits for the main thread).</summary>
         public Page Shown => Ui(() => AppStart.ShownPage(App)).Result;
 
         /// <summary>Runs on the app's main thread, as a person's touch would.</summary>

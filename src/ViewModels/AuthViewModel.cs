@@ -241,9 +241,9 @@ namespace RapidServiceRequest.ViewModels
 			bool isUserCreated = false;
 			try
 			{
-				// The country code is not sent; only SignUpPhone goes to the server.
+				// The phone goes to the server with its country code, as it was validated.
 				var userDto = await appData.AuthenticationRemoteService.SignupUser(SignUpUsername, SignUpPassword,
-					SignUpFirstName, SignUpLastName, SignUpEmail, SignUpPhone, SignUpCompany);
+					SignUpFirstName, SignUpLastName, SignUpEmail, SignUpPhoneCountryCode + SignUpPhone, SignUpCompany);
 
 				if (userDto == null)
 				{

@@ -14,6 +14,7 @@ namespace RapidServiceRequest.Droid
         internal static void Attach(Application app)
         {
             app.PageAppearing += (sender, page) => page.IsPlatformEnabled = true;
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Shown, Page.AlertSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(Shown, Page.AlertSignalName, (page, args) =>
             {
                 lock (Shown)

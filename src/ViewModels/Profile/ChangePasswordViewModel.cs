@@ -81,6 +81,7 @@ namespace RapidServiceRequest.ViewModels.Profile
 				}
 				HasChanges = true;
 				OnPropertyChanged("IsNewPasswordValid");
+				OnPropertyChanged("IsNewPasswordConfirmationValid");
 				UpdateHeaderActionButtonState(IsFormValid);
 			}
 		}
@@ -136,6 +137,7 @@ namespace RapidServiceRequest.ViewModels.Profile
 				{
 					isOldPasswordValid = isVerified;
 					OnPropertyChanged("IsOldPasswordValid");
+					UpdateHeaderActionButtonState(IsFormValid);
 				});
 				IsBusy = false;
 			}
