@@ -175,6 +175,7 @@ namespace RapidServiceRequest.Data
             Database = new RSRDatabase();
             RemoteDataService = new RemoteDataService();
             InitTables();
+            RestoreRecordsState();
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace RapidServiceRequest.ViewModels
         /// </summary>
         public async Task RefreshRemote()
         {
-            if (IsRefreshing) return;
+            // No IsRefreshing guard: the pull sets IsRefreshing (two-way) before it runs this command.
             if (IsBusy) return;
 
             try
