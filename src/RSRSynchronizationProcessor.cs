@@ -155,7 +155,7 @@ namespace RapidServiceRequest
 
 			if (performScheduled)
             {
-                CollectUserData(true);
+                CollectUserData(true, (ManualSyncType[])Enum.GetValues(typeof(ManualSyncType)));
             }                
 		}
 
@@ -164,7 +164,7 @@ namespace RapidServiceRequest
 		/// requests every 5 minutes, expired records every day. Must release its routine on every
 		/// path.
 		/// </summary>
-		private void CheckAndPullContent()
+		private async Task CheckAndPullContent()
 		{
 			var now = DateTime.Now;
 			if (sessionProvider.LoggedUser == null)
@@ -173,15 +173,13 @@ namespace RapidServiceRequest
 				return;
 			}
 
-			// SyncBaseData is async void, so Completed is sent and the timestamp set before its
-			// awaited calls finish.
 			if (lastContentSyncDateTime == null || (now - lastContentSyncDateTime.Value).TotalMinutes > 120)
 			{
                 RSRMessagingCenter.UserDataSyncing.NotifyObservableSubscribers(this, UserDataSyncingState.Syncing);
 
                 Console.WriteLine($"In content sync");
 
-				SyncBaseData();
+				await SyncBaseData();
 
 				lastContentSyncDateTime = now;
 
@@ -303,7 +301,7 @@ namespace RapidServiceRequest
 		}
 		#endregion IDisposable Support
 
-		private async void SyncBaseData()
+		private async Task SyncBaseData()
 		{
 			try
 			{

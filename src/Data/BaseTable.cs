@@ -32,7 +32,12 @@ namespace RapidServiceRequest.Data
 
 		public virtual int InsertItemLocal(TEntity item)
 		{
-			return Connection.Insert(item);
+			// The new key is read back as the connection's last inserted rowid, so inserts from the
+			// sync thread and the UI thread must not interleave on the shared connection.
+			lock (Connection)
+			{
+				return Connection.Insert(item);
+			}
 		}
 
 		/// <summary>
@@ -44,7 +49,10 @@ namespace RapidServiceRequest.Data
 			// Passing false always inserts, even when the table already holds rows.
 			if (isOnlyInsertIfEmpty == false || Table.Count() == 0)
 			{
-				return Connection.InsertAll(items);
+				lock (Connection)
+				{
+					return Connection.InsertAll(items);
+				}
 			}
 
 			return 0;

@@ -54,7 +54,7 @@ namespace RapidServiceRequest.Data
                 if (!localJobStatusChanges.Any(r => r.ClientID == dto.ClientID && r.UserID == userID && r.JobID == dto.JobID && r.StatusID == convertedStatusId))
                 {
                     //Delete all job status changes so we can update the job status
-                    foreach (var localJobStatusChange in localJobStatusChanges.Where(r => r.JobID == dto.JobID && r.UserID == userID ))
+                    foreach (var localJobStatusChange in localJobStatusChanges.Where(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID && r.UserID == userID ))
                     {
                         DeleteItemLocal(localJobStatusChange);
                     }
@@ -71,7 +71,7 @@ namespace RapidServiceRequest.Data
                 if (!localJobStatusChanges.Any(r => r.ClientID == dto.ClientID && r.UserID == userID && r.JobID == dto.JobID && r.StatusID == createdStatusId))
                 {
                     //Delete older job status changes here as well, but only older ones since the job was created with the server
-                    foreach (var localJobStatusChange in localJobStatusChanges.Where(r => r.JobID == dto.JobID && r.UserID == userID && ( r.UpdateDate < dto.UpdateDate )))
+                    foreach (var localJobStatusChange in localJobStatusChanges.Where(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID && r.UserID == userID && ( r.UpdateDate < dto.UpdateDate )))
                     {
                         DeleteItemLocal(localJobStatusChange);
                     }

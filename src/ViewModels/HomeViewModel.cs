@@ -33,12 +33,11 @@ namespace RapidServiceRequest.ViewModels
 
 
         /// <summary>
-        /// Starts a background sync of jobs; returns at once if a refresh or busy operation is
-        /// already running.
+        /// Starts a background sync of jobs; returns at once if a busy operation is already
+        /// running. The pull sets IsRefreshing (two-way) before it runs this command.
         /// </summary>
         public async Task RefreshRemote()
         {
-            if (IsRefreshing) return;
             if (IsBusy) return;
 
             try

@@ -18,11 +18,12 @@ namespace RapidServiceRequest.Views
             set {
                 notificationAction = value;
 
-                // On iOS, a value set while the page is showing goes straight to the content.
-                // Otherwise it waits for OnAppearing.
-                if (Device.RuntimePlatform == Device.iOS && canProcessNotification && notificationAction.HasValue) 
+                // A value set while the page is showing goes straight to the content. Otherwise it
+                // waits for OnAppearing.
+                if (canProcessNotification && notificationAction.HasValue) 
                 { 
                     MainContent?.ProcessNotification(notificationAction.Value); 
+                    notificationAction = null;
                 }
             }
         }

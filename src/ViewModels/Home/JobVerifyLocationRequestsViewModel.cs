@@ -114,7 +114,7 @@ namespace RapidServiceRequest.ViewModels.Home
                 if (isSuccess)
                 {
                     // Mark the job site as verified
-                    appData.JobTable.UpdateLocalJobLocationToVerified(job.ClientID, job.ContactPersonID, job.JobsiteID);
+                    appData.JobTable.UpdateLocalJobLocationToVerified(job.ClientID, job.JobsiteID);
                     ReloadJobs();
                 }
             }

@@ -90,10 +90,8 @@ namespace RapidServiceRequest.ViewModels.Home
             // Iterates a sorted copy, so removing from the passed list does not disturb this loop.
             foreach (JobStatusChangeDto dto in statusChanges)
             {
-                // Any other entry for the same client and job at the same or a later time is
-                // taken; entries with equal times can remove each other.
-                var dtoPrev = statusChanges.FirstOrDefault(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID && 
-                    r != dto && r.UpdateDate >= dto.UpdateDate);
+                // The next entry for the same client and job in time order is taken.
+                var dtoPrev = statusChanges.Skip(statusChanges.IndexOf(dto) + 1).FirstOrDefault(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID);
 
                 if (dtoPrev != null && dtoPrev.StatusID == dto.StatusID)
                 {

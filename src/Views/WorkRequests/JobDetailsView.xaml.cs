@@ -144,7 +144,7 @@ namespace RapidServiceRequest.Views.WorkRequests
                     // Not awaited, so any exception it raises after its first await is not caught
                     // by this handler.
                     App.Data.JobTable.UpdateLocalJobLocationToVerified(
-                        job.ClientID, job.ContactPersonID, job.JobsiteID, null);
+                        job.ClientID, job.JobsiteID, null);
 
                     viewModel.Job.VerifyStatus = (int)VerifyStatus.Verified;
                     viewModel.Job.IsVerifyRequested = false;
