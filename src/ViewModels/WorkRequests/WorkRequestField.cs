@@ -620,7 +620,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
                             // The pattern is wrapped in word boundaries, so a whole-word match is
                             // required. For example, "DBA" matches "DBA" and "X DBA" but not
                             // "DBAX".
-                            var rg = Regex.Match(valToEvaluate.ToString(), @"\b" + field.ValueRegex + @"\b");
+                            var rg = Regex.Match(valToEvaluate.ToString(), @"\b(?:" + field.ValueRegex + @")\b");
 
                             //as of 0.9.3.0, value matching has been changed from optional to required
                             var comparisonFailed = field.RequiredCompareResult ? rg.Length <= 0 : rg.Length > 0;
@@ -678,7 +678,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
                         {
                             // This uses the same whole-word match as the display rules. For
                             // example, "DBA" does not match "DBAX".
-                            var rg = Regex.Match(valToEvaluate.ToString(), @"\b" + field.ValueRegex + @"\b");
+                            var rg = Regex.Match(valToEvaluate.ToString(), @"\b(?:" + field.ValueRegex + @")\b");
 
                             //as of 0.9.3.0, value matching has been changed from optional to required
                             var comparisonFailed = field.RequiredCompareResult ? rg.Length <= 0 : rg.Length > 0;

@@ -125,8 +125,10 @@ namespace RapidServiceRequest.Views.WorkRequests
                                     null, null))
                                 return;
 
+                        // The forced choice for equipment has no form loaded yet, so even the
+                        // client already set (the primary) loads its fields.
                         await viewModel.ChangeServiceClient(
-                            selectedServiceClient, false);
+                            selectedServiceClient, viewModel.LockedForServiceClientSelection);
                         DisplayTab(
                             TabDetails,
                             new ShowTabCommand(viewModel));
