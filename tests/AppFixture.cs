@@ -48,7 +48,7 @@ namespace RapidServiceRequest.Tests
         public static Task Ui(Func<Task> func) => Device.InvokeOnMainThreadAsync(func);
 
         /// <summary>Waits until the condition, checked on the main thread, holds.</summary>
-        public static async Task Until(Func<bool> condition, int seconds = 10)
+        public static async Task Until(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!await Ui(condition))

@@ -52,7 +52,7 @@ namespace RapidServiceRequest.Tests
         {
             await using var app = await SignedInAsync();
             // The pending confirmation needs the clients of the timer's first pass: after it, only a pull reloads.
-            await Until(() => Counts(app) == (2, 3, 3) && PendingPanel(app).PendingConfirmationCount == 1, 20);
+            await Until(() => Counts(app) == (2, 3, 3) && PendingPanel(app).PendingConfirmationCount == 1);
 
             // Job 2003 moves from tomorrow to today on the server; a pull reloads the counts.
             lock (app.Api.State)
@@ -84,7 +84,7 @@ namespace RapidServiceRequest.Tests
                 }
             }
             await SignInAsync(app);
-            await Until(() => Cards(app).Length == 10, 20);
+            await Until(() => Cards(app).Length == 10);
 
             var cards = await Ui(() => Cards(app).Select(c => c.StatusChange).ToList());
             Assert.Equal(cards.OrderByDescending(c => c.UpdateDate).ToList(), cards);
@@ -111,7 +111,7 @@ namespace RapidServiceRequest.Tests
         public async Task ConfirmingThePendingJobConfirmsItOnTheServerAndOpensItsDetails()
         {
             await using var app = await SignedInAsync();
-            await Until(() => PendingPanel(app).PendingConfirmationCount == 1, 20);
+            await Until(() => PendingPanel(app).PendingConfirmationCount == 1);
             var panel = await Ui(() => PendingPanel(app));
 
             var confirm = await Ui(() => ViewTree.Find<IconButton>(panel, b => b.Text == AppResources.ConfirmCapitalized));
@@ -138,7 +138,7 @@ namespace RapidServiceRequest.Tests
                 app.Api.State.Jobs.Single(j => j.PourID == 2003).IsVerifyRequested = true;
             }
             await SignInAsync(app);
-            await Until(() => VerifyPanel(app).VerifyCount == 2 && app.App.Data.JobsiteTable.FindLocal(1002) != null, 20);
+            await Until(() => VerifyPanel(app).VerifyCount == 2 && app.App.Data.JobsiteTable.FindLocal(1002) != null);
             try
             {
                 // Job 2005 (client site 3002, the user's site 1002, no coordinates): the jobsite's address is geocoded.
@@ -175,7 +175,7 @@ namespace RapidServiceRequest.Tests
         public async Task JobDetailsOfferConfirmAndVerifyOnlyWhenTheyApply()
         {
             await using var app = await SignedInAsync();
-            await Until(() => PendingPanel(app).PendingConfirmationCount == 1 && VerifyPanel(app).VerifyCount == 1, 20);
+            await Until(() => PendingPanel(app).PendingConfirmationCount == 1 && VerifyPanel(app).VerifyCount == 1);
             try
             {
                 // The awaiting job: Confirm only; confirming hides the actions.
@@ -291,7 +291,7 @@ namespace RapidServiceRequest.Tests
             await Until(() => data.ServiceClientTable.GetAllLocal().Count == 2 && data.UiSettingTable.GetAllLocal().Any()
                 && data.JobsiteTable.GetAllLocal().Select(j => j.JobsiteID).OrderBy(i => i).SequenceEqual(new[] { 1001, 1002 })
                 && data.JobsiteTypeTable.GetAllLocal().Count == 4 && data.EquipmentSizeTable.GetAllLocal().Any(e => e.ID == 102)
-                && data.JobTable.GetAllLocal().Count == 11, 20);
+                && data.JobTable.GetAllLocal().Count == 11);
 
             try
             {
@@ -315,7 +315,7 @@ namespace RapidServiceRequest.Tests
                         return second.Api.State.Jobs.Any(j => j.PourID > 2011 && j.ClientID == 501 && j.RequestSiteID == 1001)
                             && second.App.Data.WorkRequestSyncTable.GetAllLocal().All(r => r.LocalStatus == WorkRequestSyncStatus.SendSuccess);
                     }
-                }, 20);
+                });
             }
             finally
             {

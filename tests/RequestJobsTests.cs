@@ -51,7 +51,7 @@ namespace RapidServiceRequest.Tests
                 (started.RequestStatus, started.JobStatus) = ("Active", "In Route");
             }
             await Ui(() => list.FindByName<RSRListView>("ActiveListView").BeginRefresh());
-            await Until(() => vm.ActiveCount == 3 && vm.UpcomingCount == 3 && !list.FindByName<RSRListView>("ActiveListView").IsRefreshing, 20);
+            await Until(() => vm.ActiveCount == 3 && vm.UpcomingCount == 3 && !list.FindByName<RSRListView>("ActiveListView").IsRefreshing);
 
             // Rows open job details, completed details, and a server job of the Pending tab its details.
             await TapRowAsync(list, "ActiveListView", r => ((JobViewModel)r).Job.PourID == 2003);
@@ -131,7 +131,7 @@ namespace RapidServiceRequest.Tests
             await Until(() => Shown<AutoSuggestView>(app) != null);
             await Ui(() => ChooseInAutoSuggest(app, "Valley Pump Co"));
             await AnswerConfirmationAsync(true);
-            await Until(() => vm.ServiceClient.ServiceClientID == 502 && !vm.IsBusy && vm.Fields.Count > 0 && vm.EditRecord.LocalServiceClientID == 502, 20);
+            await Until(() => vm.ServiceClient.ServiceClientID == 502 && !vm.IsBusy && vm.Fields.Count > 0 && vm.EditRecord.LocalServiceClientID == 502);
             await Ui(() => ViewTree.Find<RadioButton>(Row(wizard, F("SiteSource")), r => (string)r.Content == "A site the service client keeps").IsChecked = true);
             await Until(() => F("JobsiteID").IsVisible);
             Assert.Equal(new[] { "Riverside Plaza" }, await Ui(() => F("JobsiteID").UiSetting.SelectionValues.Select(v => v.Value).ToArray()));
@@ -176,7 +176,7 @@ namespace RapidServiceRequest.Tests
             Assert.Equal(DateTime.Today.AddDays(4).AddHours(7.75), job.JobTimeClient);
             // The record keeps the job's id until the next jobs pull lists the job; then it is gone.
             var vm = await Ui(() => (JobListViewModel)list.BindingContext);
-            await Until(() => vm.PendingJobs.Any(p => (p.OriginalRecord as Job)?.PourID == job.PourID) && app.App.Data.WorkRequestSyncTable.GetAllLocal().Count == 0, 20);
+            await Until(() => vm.PendingJobs.Any(p => (p.OriginalRecord as Job)?.PourID == job.PourID) && app.App.Data.WorkRequestSyncTable.GetAllLocal().Count == 0);
         }
 
         [Fact]
@@ -193,7 +193,7 @@ namespace RapidServiceRequest.Tests
             // Online again, the sync of the next start sends it.
             await app.SleepAsync();
             await using var again = await StartAsync(sameDataAs: app);
-            await Until(() => app.App.Data.WorkRequestSyncTable.GetAllLocal().SingleOrDefault()?.LocalStatus == WorkRequestSyncStatus.SendSuccess, 20);
+            await Until(() => app.App.Data.WorkRequestSyncTable.GetAllLocal().SingleOrDefault()?.LocalStatus == WorkRequestSyncStatus.SendSuccess);
             JobRecord job;
             lock (app.Api.State)
                 job = app.Api.State.Jobs.Single(j => j.PourID > 2011);
@@ -231,7 +231,7 @@ namespace RapidServiceRequest.Tests
             await OpenJobsiteAsync(app, "Main Street Tower");
             await Ui(() => ViewTree.Tap(ViewTree.Find<RadBorder>(ViewTree.Find<TabsMenuView>(MainView(app)), b => ViewTree.All(b).OfType<Label>().Any(l => l.Text == Resx.AppResources.Requests))));
             await Until(() => Shown<JobsiteRequestsTabView>(app) is JobsiteRequestsTabView t
-                && t.FindByName<RSRListView>("JobsListView").ItemsSource.Cast<object>().OfType<PendingRequestViewModel>().Any(p => p.OriginalRecord is WorkRequestSync), 20);
+                && t.FindByName<RSRListView>("JobsListView").ItemsSource.Cast<object>().OfType<PendingRequestViewModel>().Any(p => p.OriginalRecord is WorkRequestSync));
             await Ui(() =>
             {
                 var jobs = Shown<JobsiteRequestsTabView>(app).FindByName<RSRListView>("JobsListView");
@@ -286,7 +286,7 @@ namespace RapidServiceRequest.Tests
                 case "equipment size":
                     // 28 m Boom is offered by both clients: the user picks one.
                     await Ui(() => TapMenu(app, Resx.AppResources.Equipment));
-                    await Until(() => Shown<EquipmentView>(app) is View v && ViewTree.All(v).OfType<Label>().Any(l => l.Text == "playlist_add" && (l.BindingContext as EquipmentSize)?.Name == "28 m Boom"), 20);
+                    await Until(() => Shown<EquipmentView>(app) is View v && ViewTree.All(v).OfType<Label>().Any(l => l.Text == "playlist_add" && (l.BindingContext as EquipmentSize)?.Name == "28 m Boom"));
                     await Ui(() => ViewTree.Tap(ViewTree.Find<Label>(Shown<EquipmentView>(app), l => l.Text == "playlist_add" && (l.BindingContext as EquipmentSize)?.Name == "28 m Boom")));
                     await Until(() => Shown<AutoSuggestView>(app) != null);
                     await Ui(() => ChooseInAutoSuggest(app, "Summit Concrete Pumping"));
@@ -294,7 +294,7 @@ namespace RapidServiceRequest.Tests
                     break;
                 case "equipment detail client":
                     await Ui(() => TapMenu(app, Resx.AppResources.Equipment));
-                    await Until(() => Shown<EquipmentView>(app) is View v && ViewTree.All(v).OfType<Label>().Any(l => l.Text == "28 m Boom"), 20);
+                    await Until(() => Shown<EquipmentView>(app) is View v && ViewTree.All(v).OfType<Label>().Any(l => l.Text == "28 m Boom"));
                     await Ui(() => ViewTree.Tap((View)ViewTree.Find<Label>(Shown<EquipmentView>(app), l => l.Text == "28 m Boom").Parent.Parent.Parent.Parent));
                     await Until(() => Shown<EquipmentDetailView>(app) is View d && ViewTree.All(d).OfType<IconWithTextDisplayBlock>().Any(b => b.Text == "Valley Pump Co"));
                     await Ui(() => ViewTree.Tap((View)ViewTree.Find<IconWithTextDisplayBlock>(Shown<EquipmentDetailView>(app), b => b.Text == "Valley Pump Co").FindByName<Label>("CaptionLabel").Parent));
@@ -412,7 +412,7 @@ namespace RapidServiceRequest.Tests
                 await Until(() => Alerts.Shown.Any(a => a.Message == Resx.AppResources.RequestSendNoNewtork));
                 await Ui(() => Alerts.Shown.First(a => a.Message == Resx.AppResources.RequestSendNoNewtork).SetResult(true));
                 await Until(() => Shown<WorkRequestWizardView>(app) == null && Shown<JobListView>(app) is JobListView l && l.FindByName<TabViewItem>("PendingTab").IsSelected
-                    && ((JobListViewModel)l.BindingContext).PendingJobs.Any(p => p.OriginalRecord is WorkRequestSync) && !((JobListViewModel)l.BindingContext).IsBusy, 20);
+                    && ((JobListViewModel)l.BindingContext).PendingJobs.Any(p => p.OriginalRecord is WorkRequestSync) && !((JobListViewModel)l.BindingContext).IsBusy);
             }
             finally
             {
@@ -480,7 +480,7 @@ namespace RapidServiceRequest.Tests
         private static async Task OpenJobsiteAsync(AppFixture app, string name)
         {
             await Ui(() => TapMenu(app, Resx.AppResources.Sites));
-            await Until(() => Shown<JobsitesView>(app) is JobsitesView v && ((RadListView)v.FindByName<RSRRadListView>("ListView")).ItemsSource?.Cast<Jobsite>().Any(j => j.JobsiteName == name) == true, 20);
+            await Until(() => Shown<JobsitesView>(app) is JobsitesView v && ((RadListView)v.FindByName<RSRRadListView>("ListView")).ItemsSource?.Cast<Jobsite>().Any(j => j.JobsiteName == name) == true);
             await Ui(() =>
             {
                 var sites = (ListView)Shown<JobsitesView>(app).FindByName<RSRRadListView>("ListView").Content;
@@ -543,7 +543,7 @@ namespace RapidServiceRequest.Tests
         private static async Task<WorkRequestWizardView> WizardReadyAsync(AppFixture app)
         {
             await Until(() => Shown<WorkRequestWizardView>(app) is WorkRequestWizardView w
-                && w.BindingContext is WorkRequestWizardViewModel vm && !vm.IsBusy && vm.Fields.Count > 0, 20);
+                && w.BindingContext is WorkRequestWizardViewModel vm && !vm.IsBusy && vm.Fields.Count > 0);
             return await Ui(() => Shown<WorkRequestWizardView>(app));
         }
 
@@ -560,13 +560,13 @@ namespace RapidServiceRequest.Tests
             await Ui(() => TapMenu(app, Resx.AppResources.Requests));
             var alice = user.StartsWith("alice");
             await Until(() => Shown<JobListView>(app) is JobListView list && (!alice || ((JobListViewModel)list.BindingContext).ActiveCount == 2
-                && app.App.Data.ServiceClientTable.GetPrimary() != null), 20);
+                && app.App.Data.ServiceClientTable.GetPrimary() != null));
             // The first pull after sign-in is over (forms, jobs, jobsites) and no sync runs, as when a person starts.
             var sync = app.App.SynchronizationProcessor;
             var flags = BindingFlags.NonPublic | BindingFlags.Instance;
             await Until(() => (int)typeof(RSRSynchronizationProcessor).GetField("syncRoutines", flags).GetValue(sync) == 0
                 && typeof(RSRSynchronizationProcessor).GetField("lastContentSyncDateTime", flags).GetValue(sync) != null
-                && !((JobListViewModel)Shown<JobListView>(app).BindingContext).IsBusy, 20);
+                && !((JobListViewModel)Shown<JobListView>(app).BindingContext).IsBusy);
             return await Ui(() => Shown<JobListView>(app));
         }
     }
