@@ -190,7 +190,7 @@ namespace RapidServiceRequest.Tests
             lock (app.Api.State)
                 Assert.DoesNotContain(app.Api.State.Jobs, j => j.PourID > 2011);
 
-            // Online again, the sync of the next start sends it.
+            // Online again, the sync of the next start sends it, and the next pull lists the server's job.
             await app.SleepAsync();
             await using var again = await StartAsync(sameDataAs: app);
             await Until(() => app.App.Data.WorkRequestSyncTable.GetAllLocal().SingleOrDefault()?.LocalStatus == WorkRequestSyncStatus.SendSuccess);
@@ -199,58 +199,61 @@ namespace RapidServiceRequest.Tests
                 job = app.Api.State.Jobs.Single(j => j.PourID > 2011);
             Assert.Equal(job.PourID, again.App.Data.WorkRequestSyncTable.GetAllLocal().Single().LocalReceivedID);
             Assert.Equal((25m, "Main Street Tower"), (job.YardsEstimated, job.JobsiteName));
+            await Ui(() => TapMenu(again, Resx.AppResources.Requests));
+            await Until(() => Shown<JobListView>(again) is JobListView l && !((JobListViewModel)l.BindingContext).IsBusy);
+            var list = await Ui(() => Shown<JobListView>(again));
+            await Ui(() => list.FindByName<RSRListView>("PendingListView").BeginRefresh());
+            await Until(() => ((JobListViewModel)list.BindingContext).PendingJobs.Any(p => (p.OriginalRecord as Job)?.PourID == job.PourID)
+                && !((JobListViewModel)list.BindingContext).PendingJobs.Any(p => p.OriginalRecord is WorkRequestSync));
         }
 
         [Fact]
-        public async Task SwipeDeletesAQueuedRequestButNotAServerJob()
+        public async Task SwipeDeletesASavedDraftButNotAServerJobAndTheCounterFollows()
         {
             await using var app = await StartAsync();
-            var wizard = await NewRequestFromPlusAsync(app, await OpenRequestsAsync(app));
-            await FillRequiredAsync(app, wizard);
-            await SendOfflineAsync(app);
-            var list = await Ui(() => Shown<JobListView>(app));
+            var list = await OpenRequestsAsync(app);
+            await SaveDraftAsync(app, list);
             var vm = await Ui(() => (JobListViewModel)list.BindingContext);
+            await Until(() => vm.PendingCount == 2 && PendingCounter(list) == "2");
 
             Assert.False(await Ui(() => PendingSwipe(list, p => p.OriginalRecord is Job).IsEnabled));
             await Ui(() => ((ISwipeItem)PendingSwipe(list, p => p.OriginalRecord is WorkRequestSync).LeftItems[0]).OnInvoked());
             await AnswerConfirmationAsync(true);
             await Until(() => vm.PendingCount == 1 && !vm.PendingJobs.Any(p => p.OriginalRecord is WorkRequestSync));
+            Assert.Equal("1", await Ui(() => PendingCounter(list)));
             Assert.Empty(app.App.Data.WorkRequestSyncTable.GetAllLocal());
         }
 
         [Fact]
-        public async Task QueuedRequestsReopenWithTheirValuesAndASentOneReadOnly()
+        public async Task SavedDraftsAreListedAsDraftsReopenWithTheirValuesAndOneIsSent()
         {
             await using var app = await StartAsync();
-            var wizard = await NewRequestFromPlusAsync(app, await OpenRequestsAsync(app));
-            await FillRequiredAsync(app, wizard);
-            await Ui(() => TapHeaderAction(app));
-            await Until(() => Shown<WorkRequestWizardSummaryTabView>(app) != null && app.App.Data.WorkRequestSyncTable.GetAllLocal().Count == 1);
+            var list = await OpenRequestsAsync(app);
+            await SaveDraftAsync(app, list);
+            await SaveDraftAsync(app, list, "Summit Yard");
+            var listVm = await Ui(() => (JobListViewModel)list.BindingContext);
+            await Until(() => listVm.PendingCount == 3 && PendingCounter(list) == "3");
 
-            // The draft, from its jobsite's Requests tab, opens on Details with its values.
-            await OpenJobsiteAsync(app, "Main Street Tower");
-            await Ui(() => ViewTree.Tap(ViewTree.Find<RadBorder>(ViewTree.Find<TabsMenuView>(MainView(app)), b => ViewTree.All(b).OfType<Label>().Any(l => l.Text == Resx.AppResources.Requests))));
-            await Until(() => Shown<JobsiteRequestsTabView>(app) is JobsiteRequestsTabView t
-                && t.FindByName<RSRListView>("JobsListView").ItemsSource.Cast<object>().OfType<PendingRequestViewModel>().Any(p => p.OriginalRecord is WorkRequestSync));
-            await Ui(() =>
-            {
-                var jobs = Shown<JobsiteRequestsTabView>(app).FindByName<RSRListView>("JobsListView");
-                jobs.NotifyRowTapped(jobs.ItemsSource.Cast<object>().ToList().FindIndex(p => (p as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync), null);
-            });
-            wizard = await WizardReadyAsync(app);
+            // The service client's site reopens on Details with its values, and is sent from there.
+            await TapRowAsync(list, "PendingListView", r => (r as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync w && w.LocalJobsiteID == null);
+            var wizard = await WizardReadyAsync(app);
             var vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
             await Until(() => Shown<WorkRequestWizardDetailsTabView>(app) != null && vm.IsFormValid);
-            Assert.Equal((1001, 25m, "PO-1"), await Ui(() => ((int)Field(vm, "UserSiteID").Value, (decimal)Field(vm, "EstimatedVolume").Value, (string)Field(vm, "PONumber").Value)));
-            Assert.Equal("PO-1", await Ui(() => Entry(wizard, Field(vm, "PONumber")).Text));
+            Assert.Equal(("Summit Yard", 25m, "PO-1"), await Ui(() => (((WorkRequestFieldListSelection)Field(vm, "JobsiteID")).ValueObject?.Value, (decimal)Field(vm, "EstimatedVolume").Value, Entry(wizard, Field(vm, "PONumber")).Text)));
+            await SaveThenSendAsync(app);
+            await Until(() => Shown<WorkRequestWizardView>(app) == null && Shown<JobListView>(app) != null);
+            lock (app.Api.State)
+                Assert.Equal(("Summit Yard", 25m), app.Api.State.Jobs.Where(j => j.PourID > 2011).Select(j => (j.JobsiteName, j.YardsEstimated)).Single());
 
-            // Queued by a send without network, it opens from the Pending tab read-only on Summary.
-            var queued = await SendOfflineAsync(app);
-            await TapRowAsync(await Ui(() => Shown<JobListView>(app)), "PendingListView", r => ((PendingRequestViewModel)r).OriginalRecord is WorkRequestSync);
+            // Her own site's draft reopens with its values.
+            list = await Ui(() => Shown<JobListView>(app));
+            Func<object, bool> own = r => (r as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync w && w.LocalJobsiteID == 1001;
+            await Until(() => !((JobListViewModel)list.BindingContext).IsBusy && list.FindByName<RSRListView>("PendingListView").ItemsSource.Cast<object>().Any(own));
+            await TapRowAsync(list, "PendingListView", own);
             wizard = await WizardReadyAsync(app);
-            await Until(() => Shown<WorkRequestWizardSummaryTabView>(app) != null && MainView(app).HeaderFlags.HasFlag(UIHeaderFlags.ActionNone));
-            Assert.Equal(queued.ID, await Ui(() => ((WorkRequestWizardViewModel)wizard.BindingContext).EditRecord.ID));
-            Assert.False(await Ui(() => wizard.FindByName<IconInCircle>("ChangeServiceClientButtonContainer").IsVisible));
-            Assert.Contains("PO number=PO-1", await Ui(() => ViewTree.All(Shown<WorkRequestWizardSummaryTabView>(app)).OfType<IconWithTextDisplayBlock>().Select(b => b.Label + "=" + b.Text).ToList()));
+            vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
+            await Until(() => Shown<WorkRequestWizardDetailsTabView>(app) != null && vm.IsFormValid);
+            Assert.Equal((1001, 25m, "PO-1"), await Ui(() => ((int)Field(vm, "UserSiteID").Value, (decimal)Field(vm, "EstimatedVolume").Value, Entry(wizard, Field(vm, "PONumber")).Text)));
         }
 
         [Theory]
@@ -375,12 +378,19 @@ namespace RapidServiceRequest.Tests
 
         // ---- helpers ----
 
-        /// <summary>Fills the required fields: jobsite, type, size, date, time, yards (and a PO number).</summary>
-        private static async Task FillRequiredAsync(AppFixture app, WorkRequestWizardView wizard)
+        /// <summary>Fills the required fields: jobsite (hers, or the service client's), type, size, date, time, yards (and a PO number).</summary>
+        private static async Task FillRequiredAsync(AppFixture app, WorkRequestWizardView wizard, string clientSite = null)
         {
             var vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
             WorkRequestField F(string name) => vm.Fields.Single(f => f.UiSetting.Name == name);
-            await PickAsync(app, wizard, F("UserSiteID"), "Main Street Tower");
+            if (clientSite == null)
+                await PickAsync(app, wizard, F("UserSiteID"), "Main Street Tower");
+            else
+            {
+                await Ui(() => ViewTree.Find<RadioButton>(Row(wizard, F("SiteSource")), r => (string)r.Content == "A site the service client keeps").IsChecked = true);
+                await Until(() => F("JobsiteID").IsVisible && !vm.IsBusy);
+                await PickAsync(app, wizard, F("JobsiteID"), clientSite);
+            }
             await Until(() => !vm.IsBusy);
             await PickAsync(app, wizard, F("JobTypeID"), "Slab");
             await PickAsync(app, wizard, F("SizeRequestID"), "28 m Boom");
@@ -402,7 +412,20 @@ namespace RapidServiceRequest.Tests
             await Ui(() => TapHeaderAction(app));
         }
 
-        /// <summary>Save and Send with the network off: answers the no-network alert and waits for the Pending tab to list the record.</summary>
+        /// <summary>A new request from the list's plus, filled and saved, then the list again.</summary>
+        private static async Task SaveDraftAsync(AppFixture app, JobListView list, string clientSite = null)
+        {
+            var wizard = await NewRequestFromPlusAsync(app, list);
+            await FillRequiredAsync(app, wizard, clientSite);
+            await Ui(() => TapHeaderAction(app));
+            await Until(() => Shown<WorkRequestWizardSummaryTabView>(app) != null && !((WorkRequestWizardViewModel)wizard.BindingContext).IsBusy);
+            await Ui(() => TapMenu(app, Resx.AppResources.Requests));
+            await Until(() => Shown<JobListView>(app) == list && !((JobListViewModel)list.BindingContext).IsBusy);
+        }
+
+        private static string PendingCounter(JobListView list) => ViewTree.Find<CountLabel>(list.FindByName<TabViewItem>("PendingTab").Header).TagText;
+
+        /// <summary>Save and Send with the network off: answers the no-network alert and waits for the list on its Pending tab.</summary>
         private static async Task<WorkRequestSync> SendOfflineAsync(AppFixture app)
         {
             Connectivity.NetworkAccess = NetworkAccess.None;
@@ -412,7 +435,7 @@ namespace RapidServiceRequest.Tests
                 await Until(() => Alerts.Shown.Any(a => a.Message == Resx.AppResources.RequestSendNoNewtork));
                 await Ui(() => Alerts.Shown.First(a => a.Message == Resx.AppResources.RequestSendNoNewtork).SetResult(true));
                 await Until(() => Shown<WorkRequestWizardView>(app) == null && Shown<JobListView>(app) is JobListView l && l.FindByName<TabViewItem>("PendingTab").IsSelected
-                    && ((JobListViewModel)l.BindingContext).PendingJobs.Any(p => p.OriginalRecord is WorkRequestSync) && !((JobListViewModel)l.BindingContext).IsBusy);
+                    && !((JobListViewModel)l.BindingContext).IsBusy && app.App.Data.WorkRequestSyncTable.GetAllLocal().SingleOrDefault()?.LocalStatus == WorkRequestSyncStatus.Resend);
             }
             finally
             {

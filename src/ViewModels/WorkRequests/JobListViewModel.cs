@@ -236,6 +236,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
                             OnPropertyChanged(nameof(DisplayNoPending));
                             OnPropertyChanged(nameof(HasPending));
+                            OnPropertyChanged(nameof(PendingCount));
                         });
                     }
                 }
@@ -284,10 +285,10 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
             var serviceClients = appData.ServiceClientTable.GetAllLocal();
 
-            // Pending and Error sync records are paired with their service client by both client
+            // Draft and Error sync records are paired with their service client by both client
             // and contractor ID; ServiceClient is null when no match exists.
             var pendingJobs  = appData.WorkRequestSyncTable
-                                       .GetAllInStatus(WorkRequestSyncStatus.Resend)
+                                       .GetAllInStatus(WorkRequestSyncStatus.Draft)
                                        .Select(p => new { Request = p, ServiceClient = serviceClients.FirstOrDefault(t => t.ServiceClientID == p.LocalServiceClientID && 
                                                                                                                          t.ContractorID == p.LocalServiceClientContractorID) })
                                        .Select(p => new PendingRequestViewModel(DeletePendingJobTappedFunction, p.Request, p.ServiceClient))
