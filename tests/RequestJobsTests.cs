@@ -235,10 +235,7 @@ namespace RapidServiceRequest.Tests
             await Until(() => listVm.PendingCount == 3 && PendingCounter(list) == "3");
 
             // The service client's site reopens on Details with its values, and is sent from there.
-            await TapRowAsync(list, "PendingListView", r => (r as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync w && w.LocalJobsiteID == null);
-            var wizard = await WizardReadyAsync(app);
-            var vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
-            await Until(() => Shown<WorkRequestWizardDetailsTabView>(app) != null && vm.IsFormValid);
+            var (wizard, vm) = await ReopenDraftAsync(app, list, w => w.LocalJobsiteID == null);
             Assert.Equal(("Summit Yard", 25m, "PO-1"), await Ui(() => (((WorkRequestFieldListSelection)Field(vm, "JobsiteID")).ValueObject?.Value, (decimal)Field(vm, "EstimatedVolume").Value, Entry(wizard, Field(vm, "PONumber")).Text)));
             await SaveThenSendAsync(app);
             await Until(() => Shown<WorkRequestWizardView>(app) == null && Shown<JobListView>(app) != null);
@@ -246,13 +243,7 @@ namespace RapidServiceRequest.Tests
                 Assert.Equal(("Summit Yard", 25m), app.Api.State.Jobs.Where(j => j.PourID > 2011).Select(j => (j.JobsiteName, j.YardsEstimated)).Single());
 
             // Her own site's draft reopens with its values.
-            list = await Ui(() => Shown<JobListView>(app));
-            Func<object, bool> own = r => (r as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync w && w.LocalJobsiteID == 1001;
-            await Until(() => !((JobListViewModel)list.BindingContext).IsBusy && list.FindByName<RSRListView>("PendingListView").ItemsSource.Cast<object>().Any(own));
-            await TapRowAsync(list, "PendingListView", own);
-            wizard = await WizardReadyAsync(app);
-            vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
-            await Until(() => Shown<WorkRequestWizardDetailsTabView>(app) != null && vm.IsFormValid);
+            (wizard, vm) = await ReopenDraftAsync(app, await Ui(() => Shown<JobListView>(app)), w => w.LocalJobsiteID == 1001);
             Assert.Equal((1001, 25m, "PO-1"), await Ui(() => ((int)Field(vm, "UserSiteID").Value, (decimal)Field(vm, "EstimatedVolume").Value, Entry(wizard, Field(vm, "PONumber")).Text)));
         }
 
@@ -421,6 +412,18 @@ namespace RapidServiceRequest.Tests
             await Until(() => Shown<WorkRequestWizardSummaryTabView>(app) != null && !((WorkRequestWizardViewModel)wizard.BindingContext).IsBusy);
             await Ui(() => TapMenu(app, Resx.AppResources.Requests));
             await Until(() => Shown<JobListView>(app) == list && !((JobListViewModel)list.BindingContext).IsBusy);
+        }
+
+        /// <summary>Waits for the draft's row in the Pending tab, taps it and waits for the wizard on Details with a valid form.</summary>
+        private static async Task<(WorkRequestWizardView, WorkRequestWizardViewModel)> ReopenDraftAsync(AppFixture app, JobListView list, Func<WorkRequestSync, bool> match)
+        {
+            Func<object, bool> row = r => (r as PendingRequestViewModel)?.OriginalRecord is WorkRequestSync w && match(w);
+            await Until(() => !((JobListViewModel)list.BindingContext).IsBusy && list.FindByName<RSRListView>("PendingListView").ItemsSource.Cast<object>().Any(row));
+            await TapRowAsync(list, "PendingListView", row);
+            var wizard = await WizardReadyAsync(app);
+            var vm = await Ui(() => (WorkRequestWizardViewModel)wizard.BindingContext);
+            await Until(() => Shown<WorkRequestWizardDetailsTabView>(app) != null && vm.IsFormValid);
+            return (wizard, vm);
         }
 
         private static string PendingCounter(JobListView list) => ViewTree.Find<CountLabel>(list.FindByName<TabViewItem>("PendingTab").Header).TagText;
