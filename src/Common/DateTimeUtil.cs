@@ -33,7 +33,7 @@ namespace RapidServiceRequest.Common
 
         public static DateTime UtcToLocal(this DateTimeOffset dto, string timeZone = null)
         {
-            return UtcToLocal(dto.DateTime, timeZone);
+            return UtcToLocal(dto.UtcDateTime, timeZone);
         }
 
         /// <summary>
