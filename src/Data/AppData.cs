@@ -404,10 +404,13 @@ namespace RapidServiceRequest.Data
 
             lock (equipmentLockObject)
             {
-                // Appends to an existing list when another caller filled the cache in the
+                // Keeps the existing list when another caller filled the cache in the
                 // meantime.
-                equipmentStructureCached = equipmentStructureCached ?? new List<EquipmentClass>();
-                equipmentStructureCached.AddRange(result);
+                if (equipmentStructureCached == null)
+                {
+                    equipmentStructureCached = new List<EquipmentClass>();
+                    equipmentStructureCached.AddRange(result);
+                }
                 return equipmentStructureCached;
             }
         }
