@@ -12,8 +12,8 @@ namespace RapidServiceRequest.Extensions
         public static string FormatUpToNDecimalPlaces<T>(this T number, int maxDecimals = 2)
         {
             // The trailing-zero pattern is anchored at the end of the string. With maxDecimals =
-            // 0, "100" becomes "1", because the trailing zeros are stripped from the whole number.
-            return Regex.Replace(
+            // 0 it is not applied, so "100" stays "100" and the whole number keeps its zeros.
+            return maxDecimals == 0 ? string.Format("{0:N" + maxDecimals + "}", number) : Regex.Replace(
                 string.Format("{0:N" + maxDecimals + "}", number),
                 "[" + NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "]?0+$",
                 "");
