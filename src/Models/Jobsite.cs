@@ -79,7 +79,7 @@ namespace RapidServiceRequest.Models
 
         private bool isPowerlinePresent;
         [Column("is_powerline_present")]
-        public bool IsPowerlinePresent { get => isPowerlinePresent; set { if (isPowerlinePresent != value) { isPowerlinePresent = value; OnPropertyChanged(nameof(IsPowerlinePresent)); } } }
+        public bool IsPowerlinePresent { get => isPowerlinePresent; set { if (isPowerlinePresent != value) { isPowerlinePresent = value; OnPropertyChanged(nameof(IsPowerlinePresent)); OnPropertyChanged(nameof(PowerlineIconText)); } } }
 
         private decimal latitude;
         /// <summary>
@@ -204,10 +204,10 @@ namespace RapidServiceRequest.Models
         {
             var clonedEntity = this.Clone();
 
-            if (cloneIDs)
+            if (!cloneIDs)
             {
-                clonedEntity.JobsiteID = this.JobsiteID;
-                clonedEntity.ID = this.ID;
+                clonedEntity.JobsiteID = default;
+                clonedEntity.ID = default;
             }
 
             return clonedEntity;
