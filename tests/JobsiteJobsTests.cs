@@ -220,8 +220,17 @@ namespace RapidServiceRequest.Tests
             var list = await OpenSitesListAsync(app);
             var main = await MainAsync(app);
 
+            // A double tap on No answers once; the second tap, while the dialog closes, is ignored.
             await SwipeDeleteAsync(list, "Lakeview Homes Lot 7");
-            await AnswerAsync<ConfirmationDialog>(Resx.AppResources.No);
+            await Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is ConfirmationDialog);
+            var dialog = await Ui(() => PopupNavigation.Instance.PopupStack.Last());
+            await Ui(() =>
+            {
+                var no = ViewTree.Find<Button>(dialog, b => b.Text == Resx.AppResources.No);
+                no.SendClicked();
+                no.SendClicked();
+            });
+            await Until(() => !PopupNavigation.Instance.PopupStack.Contains(dialog));
             Assert.NotNull(ServerSite(app, 1002));
 
             await SwipeDeleteAsync(list, "Lakeview Homes Lot 7");

@@ -11,8 +11,8 @@ using Xamarin.Forms;
 namespace RapidServiceRequest.ViewModels.Dialogs
 {
     /// <summary>
-    /// Each instance completes once. The first result wins, and any later SetResult, from a button,
-    /// cancel or background tap, throws InvalidOperationException.
+    /// Each instance completes once. The first result wins, and any later result, from a button,
+    /// cancel or background tap, is ignored.
     /// </summary>
     public abstract class BaseDialogViewModel<TResult> : BaseViewModel, IBaseDialogViewModel
     {
@@ -23,7 +23,7 @@ namespace RapidServiceRequest.ViewModels.Dialogs
             taskCompletionSource = new TaskCompletionSource<TResult>();
             CancelCommand = new Command(() =>
             {
-                taskCompletionSource.SetResult(DefaultResult);
+                taskCompletionSource.TrySetResult(DefaultResult);
             });
         }
 
@@ -54,7 +54,7 @@ namespace RapidServiceRequest.ViewModels.Dialogs
 
         public void SetDialogResult(TResult result)
         {
-            taskCompletionSource.SetResult(result);
+            taskCompletionSource.TrySetResult(result);
         }
     }
 }
