@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Essentials' MainThread: runs the action at once when already on the main
-// thread, otherwise hands it to Xamarin.Forms' Device.BeginInvokeOnMainThread.
+// thread, otherwise hands it to Xamarin.Forms' Device.BeginInvokeOnMainThread or InvokeOnMainThreadAsync.
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace Xamarin.Essentials
@@ -18,5 +19,8 @@ namespace Xamarin.Essentials
                 action();
             }
         }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+            => Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(funcTask) : funcTask();
     }
 }

@@ -97,8 +97,9 @@ namespace RapidServiceRequest.ViewModels.Jobsites
             // Cleared before loading, so a failed load leaves the list empty rather than stale.
             Jobs.Clear();
 
+            var dialogShown = Task.CompletedTask;
             if (needsRemoteFetch)
-                MainThread.BeginInvokeOnMainThread(async () => { loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(Resx.AppResources.Loading); });
+                dialogShown = MainThread.InvokeOnMainThreadAsync(async () => { loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(Resx.AppResources.Loading); });
 
             // Data is loaded off the UI thread; every change to bound properties and to Jobs is
             // posted back to the main thread.
@@ -125,6 +126,8 @@ namespace RapidServiceRequest.ViewModels.Jobsites
                 {
                     Console.WriteLine(e?.Message);
                 }
+
+                await dialogShown;
 
                 // A missing connection shows only the network error and leaves the list empty;
                 // other load errors fall through to the main-thread block below.
