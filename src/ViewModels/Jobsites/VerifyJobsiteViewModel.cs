@@ -180,6 +180,8 @@ namespace RapidServiceRequest.ViewModels.Jobsites
             OnPropertyChanged(nameof(IsChooseLocationStep));
             OnPropertyChanged(nameof(IsConfirmVerifyStep));
             OnPropertyChanged(nameof(IsCannotVerifyStep));
+            OnPropertyChanged(nameof(DeviceLocation));
+            OnPropertyChanged(nameof(JobsiteLocation));
         }
 
         #endregion
