@@ -29,7 +29,7 @@ namespace RapidServiceRequest.ViewModels.Profile
 			AppData appData
 		) : base(headerActionProvider, appData)
 		{
-			IsUseMilitaryTime = Preferences.Get("is_use_military_time", false);
+			isUseMilitaryTime = Preferences.Get("is_use_military_time", false);
 		}
 
 		public User User
@@ -68,7 +68,16 @@ namespace RapidServiceRequest.ViewModels.Profile
 		public bool IsUseMilitaryTime
 		{
 			get { return isUseMilitaryTime; }
-			set { SetProperty(ref isUseMilitaryTime, value); }
+			set
+			{
+				if (isUseMilitaryTime == value)
+				{
+					return;
+				}
+				SetProperty(ref isUseMilitaryTime, value);
+				UpdateHeaderActionButtonState(IsFormValid);
+				HasChanges = true;
+			}
 		}
 
 		public bool IsFormValid => IsFirstNameValid && IsLastNameValid && IsEmailValid && IsPhoneValid;
