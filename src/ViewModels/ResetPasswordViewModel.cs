@@ -215,22 +215,33 @@ namespace RapidServiceRequest.ViewModels
 
         /// <summary>
         /// Asks for the code again without changing the step and without a loading dialog;
-        /// exceptions are not caught here.
+        /// exceptions are shown as errors.
         /// </summary>
         private async Task ExecuteResendVerificationCodeCommand()
         {
-            var response = await appData.AuthenticationRemoteService.RequestVerificationCode(username);
-
-            if (response == null)
+            try
             {
-                await DisplayError();
-                return;
+                var response = await appData.AuthenticationRemoteService.RequestVerificationCode(username);
+
+                if (response == null)
+                {
+                    await DisplayError();
+                    return;
+                }
+
+                if (response.IsError)
+                {
+                    await DisplayError(response.MessageID);
+                    return;
+                }
             }
-
-            if (response.IsError)
+            catch (NoNetworkConnectionException)
             {
-                await DisplayError(response.MessageID);
-                return;
+                await DisplayError(AppResources.NoNetworkErrorMessage, AppResources.Error);
+            }
+            catch (Exception ex)
+            {
+                await DisplayError(ex.Message);
             }
         }
 
