@@ -111,8 +111,8 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
             ClientName = serviceClient.ServiceClientName;
 
             // A sentinel meaning "not parsed". TryParse sets its out value to DateTime.MinValue on
-            // failure, not to this sentinel. A failed parse therefore still leaves a value
-            // different from the sentinel and counts as a date in the checks below.
+            // failure, not to this sentinel. A failed parse therefore resets the value to the
+            // sentinel before the checks below.
             var defaultDateTimeValue = new DateTime(1900, 01, 01, 00, 00, 00);
 
             var jobDateLocal = defaultDateTimeValue;
@@ -120,6 +120,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
             if (pendingRequest.JobDate.IsNullOrWhitespace() || !DateTime.TryParse(pendingRequest.JobDate, out jobDateLocal))
             {
+                jobDateLocal = defaultDateTimeValue;
                 JobDateLocalString = AppResources.NotAvailable;
             }
             else
@@ -132,6 +133,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
             if (pendingRequest.JobTime.IsNullOrWhitespace() || !DateTime.TryParse(pendingRequest.JobTime, out jobTimeLocal))
             {
+                jobTimeLocal = defaultDateTimeValue;
                 JobTimeLocalString = AppResources.NotAvailable;
             }
             else
