@@ -50,7 +50,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 				var e = UiSetting.SelectionValues?.FirstOrDefault(p => p.Value == valueByName);
 				if (e != null)
 				{
-					Value = e.Key;
+					Value = UiSetting.ValueCast(e.Key);
 				}
 			}
 
@@ -204,9 +204,9 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 				UiSetting.SelectionValues.AddRange(values);
 				UiSetting.LastSelectionValuesLoad = DateTime.Now;
 
-				// The check runs against the freshly loaded values only, so a value that exists
-				// only as a manual entry is also cleared here.
-				if (Value != null && values.All(p => !Equals(UiSetting.ValueCast(p.Key), Value)))
+				// The check runs against the freshly loaded values and the kept manual entries, so
+				// a value that exists only as a manual entry is not cleared here.
+				if (Value != null && UiSetting.SelectionValues.All(p => !Equals(UiSetting.ValueCast(p.Key), Value)))
 				{
 					// Cleared without notification; the default is then re-parsed against the new
 					// context before it may be applied below.
