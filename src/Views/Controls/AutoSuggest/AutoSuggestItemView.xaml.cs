@@ -262,7 +262,7 @@ namespace RapidServiceRequest.Views.Controls.AutoSuggest
             var autoSuggestItemView = (AutoSuggestItemView)bindable;
 
             // Non-blank text always shows the row. Empty or whitespace text hides it only while
-            // HideIfEmptyText is true, and the old spans are not cleared in that case.
+            // HideIfEmptyText is true, and the spans are rebuilt from the blank text in that case.
             if (newValue is string text && !text.IsNullOrWhitespace())
             {
                 autoSuggestItemView.IsVisible = true;
@@ -271,6 +271,7 @@ namespace RapidServiceRequest.Views.Controls.AutoSuggest
             else
             {
                 autoSuggestItemView.IsVisible = !autoSuggestItemView.HideIfEmptyText;
+                autoSuggestItemView.ShowTextWithHighlight();
             }
         }
 
