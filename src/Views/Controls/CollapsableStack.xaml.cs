@@ -104,6 +104,8 @@ namespace RapidServiceRequest.Views.Controls
         {
             // Collapses the list and rebuilds it; has no effect while a refresh is already
             // running.
+            if (this.isBusy)
+                return;
             this.isExpanded = false;
             UpdateView();
         }
@@ -137,6 +139,7 @@ namespace RapidServiceRequest.Views.Controls
                          if (!this.isExpanded && this.CollectionContainer.Children.Count + 1 > this.DisplayedItemsCount)
                              this.CollectionContainer.Children.RemoveAt(this.CollectionContainer.Children.Count - 1);
                          this.CollectionContainer.Children.Insert(index, this.CreateChild(item));
+                         this.IsVisible = true;
                          needsInvalidation = true;
                     },
                      removeAt: (item, index) =>
