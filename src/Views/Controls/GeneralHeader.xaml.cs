@@ -164,12 +164,13 @@ namespace RapidServiceRequest.Views.Controls
 
         private void SaveButton_Tapped(object sender, EventArgs e)
         {
-            // A tap is routed only when at least one of save, select or send is combined with
-            // ActionEnabled; the provider receives the current Flags to tell which action was
-            // meant.
-            if (!Flags.HasFlags(UIHeaderFlags.ActionSave, UIHeaderFlags.ActionEnabled) &&
-                !Flags.HasFlags(UIHeaderFlags.ActionSelect, UIHeaderFlags.ActionEnabled) &&
-                !Flags.HasFlags(UIHeaderFlags.ActionSend, UIHeaderFlags.ActionEnabled))
+            // A tap is routed only when at least one of save, select or send is set and the action
+            // state counts as enabled under the same rule as the view state; the provider receives
+            // the current Flags to tell which action was meant.
+            if ((!Flags.HasFlags(UIHeaderFlags.ActionSave) &&
+                !Flags.HasFlags(UIHeaderFlags.ActionSelect) &&
+                !Flags.HasFlags(UIHeaderFlags.ActionSend)) ||
+                ((Flags & UIHeaderFlags.ActionStates) != UIHeaderFlags.ActionEnabled && (Flags & UIHeaderFlags.ActionStates) != 0))
             {
                 return;
             }
