@@ -419,8 +419,8 @@ namespace RapidServiceRequest.Views.Controls
         }
 
         /// <summary>
-        /// When Text is blank, the old spans stay on TextLabel and only visibility changes.
-        /// Rebuilding happens only for non-blank text.
+        /// When Text is blank, the spans are rebuilt without text and visibility follows
+        /// HideIfEmptyText.
         /// </summary>
         private static void TextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -438,6 +438,7 @@ namespace RapidServiceRequest.Views.Controls
                 // When HideIfEmptyText is false, a blank value still keeps the row, with its
                 // caption, icon and dividers, on screen.
                 control.IsVisible = !control.HideIfEmptyText;
+                control.ShowTextWithHighlight();
             }
         }
 
@@ -479,8 +480,7 @@ namespace RapidServiceRequest.Views.Controls
             if (newText != null && !newText.IsNullOrWhitespace())
             {
                 // Spans built by ShowTextWithHighlight set their own font size from the same
-                // SubText test. If SubText changes after the text is built, the label size changes
-                // but the existing spans keep the size they were given.
+                // SubText test, so they are rebuilt below whenever SubText changes.
                 control.TextLabel.FontSize = (double)Xamarin.Forms.Application.Current.Resources["SmallFontText"];
                 control.TextLabel.Margin = new Thickness(0, 10, 0, 18);
                 control.SubTextLabel.IsVisible = true;
@@ -496,6 +496,8 @@ namespace RapidServiceRequest.Views.Controls
                 control.TextLabel.FontSize = (double)Xamarin.Forms.Application.Current.Resources["MediumFontText"];
                 control.TextLabel.Margin = new Thickness(0, 16, 0, 16);
             }
+
+            control.ShowTextWithHighlight();
         }
 
         private static void SubTextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
