@@ -162,8 +162,8 @@ namespace RapidServiceRequest.Views.Controls
 
             // Only the first '[' and the first ']' count. For "Call [us] now", start=5 and end=8,
             // which gives "Call ", "us" and " now".
-            int start = text.IndexOf('[');
-            int end = text.IndexOf(']');
+            int start = text?.IndexOf('[') ?? -1;
+            int end = text?.IndexOf(']') ?? -1;
 
             // If a bracket is missing or ']' comes before '[', the whole text, brackets included,
             // stays plain.
