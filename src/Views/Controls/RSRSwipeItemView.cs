@@ -57,13 +57,19 @@ namespace RapidServiceRequest.Views.Controls
 
         /// <summary>
         /// Setting one function clears the other, so at most one is held. Clearing to null fires
-        /// the other callback, which sets an already-null value.
+        /// the other callback, which then leaves its own function as it is.
         /// </summary>
         private static void InvokeFunctionPropertyChanged(BindableObject bindable, object oldValue, object newValue)
-            => ((RSRSwipeItemView)bindable).AsyncInvokeFunction = null;
+        {
+            if (newValue != null)
+                ((RSRSwipeItemView)bindable).AsyncInvokeFunction = null;
+        }
 
         private static void AsyncInvokeFunctionPropertyChanged(BindableObject bindable, object oldValue, object newValue)
-            => ((RSRSwipeItemView)bindable).InvokeFunction = null;
+        {
+            if (newValue != null)
+                ((RSRSwipeItemView)bindable).InvokeFunction = null;
+        }
 
         public RSRSwipeItemView()
         {
