@@ -26,9 +26,11 @@ namespace RapidServiceRequest.Views
       
         protected override bool OnBackButtonPressed()
         {
+            // Handled only when there is a page to go back to, so the platform does not pop a
+            // second one; on a root page its default back runs and leaves the app.
+            var canGoBack = Navigation.NavigationStack.Count > 1;
             NavigationService.GoBack();
-            // Returning false lets the platform also run its default back handling after GoBack.
-            return false;
+            return canGoBack;
         }
         protected override void OnAppearing()
         {
