@@ -179,6 +179,23 @@ namespace RapidServiceRequest.Tests
         }
 
         [Fact]
+        public async Task HardwareBackOnTheResetPageReturnsToSignInOnceAndOnlyThereLetsTheAppClose()
+        {
+            await using var app = await StartAsync();
+            await Until(() => Shown(app) is AuthPage);
+            await Ui(() => ViewTree.Find<Button>(Shown(app), b => b.Text == AppResources.Password_ForgotCapitalized).SendClicked());
+            await Until(() => Shown(app) is ResetPasswordPage);
+
+            // The press goes to the navigation page as the platform sends it: handled, one page popped.
+            Assert.True(await Ui(() => app.App.MainPage.SendBackButtonPressed()));
+            await Until(() => Shown(app) is AuthPage);
+            Assert.Single(await Ui(() => app.App.MainPage.Navigation.NavigationStack));
+            // On the root page the press is left to the platform, which closes the app.
+            Assert.False(await Ui(() => app.App.MainPage.SendBackButtonPressed()));
+            Assert.IsType<AuthPage>(await Ui(() => Shown(app)));
+        }
+
+        [Fact]
         public async Task LogoutShowsSignInForgetsTheUserStopsTheSyncAndPrefillsTheName()
         {
             await using var app = await StartAsync();

@@ -94,10 +94,10 @@ namespace RapidServiceRequest.Views
         {
             if (viewModel.CurrentStep == ResetPasswordViewModel.ResetPasswordStep.Username)
             {
-                // On the first step the page navigates back itself and returns false, which lets
-                // the platform handle the press too.
+                // On the first step the page navigates back itself and returns true, so the
+                // platform does not handle the press again.
                 NavigationService.GoBack();
-                return false;
+                return true;
             }
             else if (viewModel.CurrentStep == ResetPasswordViewModel.ResetPasswordStep.VerificationCode)
             {
