@@ -9,6 +9,7 @@ using RapidServiceRequest.Models;
 using RapidServiceRequest.ViewModels.WorkRequests;
 using RapidServiceRequest.Views.Controls;
 using Telerik.XamarinForms.Primitives;
+using Telerik.XamarinForms.DataControls.ListView;
 
 namespace RapidServiceRequest.Views.WorkRequests
 {

@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace RapidServiceRequest.Views.WorkRequests
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WorkRequestWizardDetailsTabView : RSRScreenContentView
     {
         WorkRequestWizardViewModel viewModel { get; set; }

@@ -1,6 +1,0 @@
-namespace RapidServiceRequest.Views.Home
-{
-	public partial class JobVerifyLocationRequestsView : RSRContentView
-	{
-	}
-}

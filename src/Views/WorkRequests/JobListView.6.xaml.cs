@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace RapidServiceRequest.Views.WorkRequests {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
-    public partial class JobListView : RSRScreenContentView {
-    }
-}
