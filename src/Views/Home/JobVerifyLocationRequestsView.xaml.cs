@@ -100,7 +100,7 @@ namespace RapidServiceRequest.Views.Home
             itemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "VerifyLocationJobs");
             BindableLayout.SetEmptyView(itemsLayout, emptyLabel);
 
-            var templateLoader = new df();
+            var templateLoader = new VerifyLocationCardTemplate();
             var itemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { itemTemplate, itemsLayout, this };
             templateLoader.root = this;
@@ -144,7 +144,7 @@ namespace RapidServiceRequest.Views.Home
 
         #endregion
 
-        private sealed partial class df
+        private sealed partial class VerifyLocationCardTemplate
         {
             internal object[] parentValues;
             internal JobVerifyLocationRequestsView root;

@@ -5,7 +5,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 {
     public partial class JobListView : RSRScreenContentView
     {
-        private sealed partial class br
+        private sealed partial class PendingJobTemplate
         {
             internal object[] parentValues;
             internal JobListView root;

@@ -25,7 +25,7 @@ namespace RapidServiceRequest.Views.WorkRequests
         public JobListView()
         {
             InitializeComponent();
-            var pendingTemplate = new br { root = this, parentValues = new object[] { this } };
+            var pendingTemplate = new PendingJobTemplate { root = this, parentValues = new object[] { this } };
             PendingListView.ItemTemplate = new DataTemplate(pendingTemplate.LoadDataTemplate);
             BindingContext = viewModel = new JobListViewModel(RSRApp.Instance.Data);
         }

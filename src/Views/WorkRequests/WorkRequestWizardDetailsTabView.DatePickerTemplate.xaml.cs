@@ -9,7 +9,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 {
     public partial class WorkRequestWizardDetailsTabView : RSRScreenContentView
     {
-        private sealed partial class bt
+        private sealed partial class DateFieldTemplate
         {
             /// <summary>
             /// Builds the visual tree for one date field. Every value comes through bindings on the

@@ -10,7 +10,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 {
     public partial class WorkRequestWizardDetailsTabView : Views.RSRScreenContentView
     {
-        private sealed partial class ca
+        private sealed partial class LabelFieldTemplate
         {
             /// <summary>
             /// Builds one field card for the details tab and returns its root grid. Each call

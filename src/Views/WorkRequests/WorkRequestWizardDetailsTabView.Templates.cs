@@ -12,7 +12,7 @@ namespace RapidServiceRequest.Views.WorkRequests
     {
         private object LoadListSelectionTemplate() => new DetailsFieldTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
-        private object LoadDatePickerTemplate() => new bt { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object LoadDatePickerTemplate() => new DateFieldTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private object LoadTimePickerTemplate() => new TimeFieldTemplate { root = this }.LoadDataTemplate();
 
@@ -20,7 +20,7 @@ namespace RapidServiceRequest.Views.WorkRequests
 
         private object LoadOptionGroupTemplate() => CreateSelectionFieldTemplate().CreateContent();
 
-        private object LoadLabelTemplate() => new ca { parentValues = new object[] { this } }.LoadDataTemplate();
+        private object LoadLabelTemplate() => new LabelFieldTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 
         private DataTemplate CreateSelectionValueTemplate() => new DataTemplate(CreateFieldOptionTemplateContent);
 
@@ -120,12 +120,12 @@ namespace RapidServiceRequest.Views.WorkRequests
             internal object[] parentValues;
         }
 
-        private sealed partial class bt
+        private sealed partial class DateFieldTemplate
         {
             internal object[] parentValues;
         }
 
-        private sealed partial class ca
+        private sealed partial class LabelFieldTemplate
         {
             internal object[] parentValues;
         }
