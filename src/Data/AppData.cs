@@ -321,25 +321,25 @@ namespace RapidServiceRequest.Data
                 return;
             }
 
-            var localBlobsBySizeId = BlobTable.GetAllForEquipmentSize().ToDictionary(p => p.ProviderKey);
-            var receivedBlobsBySizeId = received.ToDictionary(p => p.Blob.ProviderKey);
+            var localBlobsByKey = BlobTable.GetAllForEquipmentSize().ToDictionary(p => p.ProviderKey);
+            var receivedBlobsByKey = received.ToDictionary(p => p.Blob.ProviderKey);
 
-            var localKeys = localBlobsBySizeId.Keys.ToHashSet();
-            var receivedKeys = receivedBlobsBySizeId.Keys.ToHashSet();
+            var localKeys = localBlobsByKey.Keys.ToHashSet();
+            var receivedKeys = receivedBlobsByKey.Keys.ToHashSet();
 
             // Splits keys into Delete (local only), Update (both) and New (received only).
             var changeset = Changesets<string>.Get(localKeys, receivedKeys);
 
             foreach (var idToDelete in changeset.Delete)
             {
-                var local = localBlobsBySizeId[idToDelete];
+                var local = localBlobsByKey[idToDelete];
                 BlobTable.DeleteItemLocal(local);
             }
 
             foreach (var idToUpdate in changeset.Update)
             {
-                var local = localBlobsBySizeId[idToUpdate];
-                var remote = receivedBlobsBySizeId[idToUpdate];
+                var local = localBlobsByKey[idToUpdate];
+                var remote = receivedBlobsByKey[idToUpdate];
                 local.UpdateFromDto(remote.Blob, dataPath);
                 BlobTable.UpdateItemLocal(local);
             }
@@ -347,7 +347,7 @@ namespace RapidServiceRequest.Data
             foreach (var idToInsert in changeset.New)
             {
                 var blob = new Blob();
-                var remote = receivedBlobsBySizeId[idToInsert];
+                var remote = receivedBlobsByKey[idToInsert];
                 blob.CreateFromDto(remote.Blob, dataPath);
                 BlobTable.InsertItemLocal(blob);
             }

@@ -26,9 +26,9 @@ namespace RapidServiceRequest.Services
 
         public static object Resolve(Type type)
         {
-            if (services.TryGetValue(type, out var foo))
+            if (services.TryGetValue(type, out var lazyService))
             {
-                return foo.Value;
+                return lazyService.Value;
             }
             // Resolving an unregistered type throws rather than returning null.
             throw new KeyNotFoundException($"Service not found for type '{type}'");

@@ -29,8 +29,7 @@ namespace RapidServiceRequest.Views
             var parent = this.GetParent<IUICommandProcess>();
             if (parent != null)
             {
-                var barent = (IUICommandProcess)parent;
-                barent.ProcessCommand(sender, command);
+                parent.ProcessCommand(sender, command);
             }
         }
 

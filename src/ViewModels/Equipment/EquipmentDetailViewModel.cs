@@ -49,10 +49,9 @@ namespace RapidServiceRequest.ViewModels.Equipment
                     Blobs.Add(new BlobViewModel { Blob = blob, IsLast = (i == equipment.Blobs.Count - 1) });
                 }
 
-                // This holds the service-client rows for this equipment size, not documents.
-                // IsLast below is measured against its count.
-                var blobs = appData.ServiceClientEquipmentTable.GetForEquipmentSize(equipment.ID);
-                var equipmentClientViewModels = blobs.Select((serviceClient, index) =>
+                // IsLast below is measured against the count of service clients.
+                var serviceClients = appData.ServiceClientEquipmentTable.GetForEquipmentSize(equipment.ID);
+                var equipmentClientViewModels = serviceClients.Select((serviceClient, index) =>
                 {
                     var viewModel = new EquipmentClientViewModel
                     {
@@ -60,7 +59,7 @@ namespace RapidServiceRequest.ViewModels.Equipment
                         ClientName = serviceClient.ServiceClientName,
                         ContractorID = serviceClient.ContractorID,
                         ContractorName = serviceClient.ContractorName,
-                        IsLast = (index == blobs.Count - 1)
+                        IsLast = (index == serviceClients.Count - 1)
                     };
 
                     return viewModel;

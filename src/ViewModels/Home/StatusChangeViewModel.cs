@@ -91,9 +91,9 @@ namespace RapidServiceRequest.ViewModels.Home
             foreach (JobStatusChangeDto dto in statusChanges)
             {
                 // The next entry for the same client and job in time order is taken.
-                var dtoPrev = statusChanges.Skip(statusChanges.IndexOf(dto) + 1).FirstOrDefault(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID);
+                var nextDto = statusChanges.Skip(statusChanges.IndexOf(dto) + 1).FirstOrDefault(r => r.ClientID == dto.ClientID && r.JobID == dto.JobID);
 
-                if (dtoPrev != null && dtoPrev.StatusID == dto.StatusID)
+                if (nextDto != null && nextDto.StatusID == dto.StatusID)
                 {
                     // Remove this status change since the following one keeps the same status id
                     statusChangeDtos.Remove(dto);

@@ -116,12 +116,12 @@ namespace RapidServiceRequest.ViewModels.Jobsites
             {
                 // Nothing is deleted unless the user confirms; declining leaves the list
                 // untouched.
-                bool success = await RSRApp.Instance.DialogService.ShowConfirmationDialogAsync(
+                bool isConfirmed = await RSRApp.Instance.DialogService.ShowConfirmationDialogAsync(
                     this.appData, 
                     AppResources.JobsiteDelete_VerifyTitle,
                     AppResources.JobsiteDelete_VerifyMessage);
 
-                if (success)
+                if (isConfirmed)
                 {
                     loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(AppResources.Deleting);
                     var result = await this.appData.JobsiteTable.DeleteAsync(jobsiteToDelete);

@@ -156,7 +156,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 
 		public override UpdateFlagsResult UpdateFlags(List<WorkRequestField> fields, ServiceClient serviceClient, Jobsite jobsite, EquipmentSize equipment, bool updateValidation = true)
 		{
-			var e = base.UpdateFlags(fields, serviceClient, jobsite, equipment, updateValidation);
+			var result = base.UpdateFlags(fields, serviceClient, jobsite, equipment, updateValidation);
 
 			//Auto select single range values when create new request
 			if (ValueObject == null)
@@ -169,21 +169,21 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 				}
 			}
 
-			return e;
+			return result;
 		}
 
 		protected override bool NeedsReloadOfRelatedDataByValueChange(List<WorkRequestField> fields)
 		{
 			// ToDictionary throws when two fields share a UiSetting name.
-			var fs = fields.ToDictionary(p => p.UiSetting.Name, p => p);
-			foreach (var af in UiSetting.Activate)
+			var fieldsByName = fields.ToDictionary(p => p.UiSetting.Name, p => p);
+			foreach (var activation in UiSetting.Activate)
 			{
-				if (fs.TryGetValue(af.Field, out var wrf))
+				if (fieldsByName.TryGetValue(activation.Field, out var activatingField))
 				{
 					// Reload is needed once any activating field was set after the last selection
 					// load; a list never loaded compares against DateTime.MinValue, so any set
 					// value triggers a reload.
-					if (wrf.LastValueSet != null && wrf.LastValueSet.Value > (UiSetting.LastSelectionValuesLoad ?? DateTime.MinValue))
+					if (activatingField.LastValueSet != null && activatingField.LastValueSet.Value > (UiSetting.LastSelectionValuesLoad ?? DateTime.MinValue))
 					{
 						return true;
 					}

@@ -512,7 +512,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
             // A null from VisualizeFieldInternal means no display rules apply, so the field falls
             // back to the static hidden flag from its setting.
             var display = VisualizeFieldInternal(fields) ?? !UiSetting.IsHidden;
-            bool hideField = false;
+            bool hideError = false;
             
             //by default the fields are set in xaml as if they are always available
             if(IsVisible && !display && Value != null)
@@ -528,7 +528,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
             if (display && !IsVisible)
             {
                 //hide this, its the first time its just being visible
-                hideField = true;
+                hideError = true;
             }
 
             IsVisible = display;
@@ -577,7 +577,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
                 }
 
                 IsValid = valid;
-                if (!hideField)
+                if (!hideError)
                 {
                     // Errors are shown only after the user has changed the field, so untouched
                     // required fields are not marked red when the form opens.

@@ -382,12 +382,11 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
                     loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(AppResources.Loading);
 
                     var dialogService = RSRApp.Instance.DialogService;
-                    foreach (WorkRequestField ff in toLoadValues)
+                    foreach (WorkRequestField fieldToLoad in toLoadValues)
                     {
-                        var result = await LoadSelectionValues(ff, serviceClient, jobsite, Equipment, fields);
+                        var result = await LoadSelectionValues(fieldToLoad, serviceClient, jobsite, Equipment, fields);
                         bool hasNetworkError = result.hasNetworkError;
                         bool hasGeneralError = result.hasGeneralError;
-                        bool hasErrors = hasNetworkError || hasGeneralError;
                         if (hasNetworkError)
                         {
                             loadingDialog?.Hide();

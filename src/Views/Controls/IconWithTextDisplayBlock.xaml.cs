@@ -750,18 +750,18 @@ namespace RapidServiceRequest.Views.Controls
             {
                 // Matching ignores case. For the term "pump", a piece "Pump" is shown in bold
                 // primary colour, while its original casing is kept in span.Text.
-                var highlightRule = HighlightedText.ToLowerInvariant();
+                var highlightedSearchText = HighlightedText.ToLowerInvariant();
 
                 // When Text is null, no text spans are added. Only the sticky icon, if any, ends
                 // up in the label.
-                Text?.SplitAndKeepDelimeter(highlightRule).ForEach(spanText =>
+                Text?.SplitAndKeepDelimeter(highlightedSearchText).ForEach(spanText =>
                 {
                     var span = new Span();
                     span.Text = spanText;
 
                     // A piece is highlighted only if it equals the whole term, ignoring case.
                     // Pieces that merely contain it stay regular.
-                    if (spanText.ToLowerInvariant() == highlightRule)
+                    if (spanText.ToLowerInvariant() == highlightedSearchText)
                     {
                         span.TextColor = RSRApp.Instance.GetAppPrimaryColor();
                         span.FontFamily = "OpenSansBold";

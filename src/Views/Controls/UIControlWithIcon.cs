@@ -83,9 +83,9 @@ namespace RapidServiceRequest.Views.Controls
         private static void IconColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var c = (UIControlWithIcon)bindable;
-            var i = (Color)newValue;
+            var color = (Color)newValue;
 
-            c.IconLabelControl.TextColor = i;
+            c.IconLabelControl.TextColor = color;
         }
     }
 }
