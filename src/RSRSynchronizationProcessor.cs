@@ -123,14 +123,10 @@ namespace RapidServiceRequest
 
         private void IncrementSyncRoutines(bool sendNotification = false)
         {
-            int newSyncRoutines;
             lock (this)
             {
-                var currentSyncRoutines = syncRoutines;
-
-                newSyncRoutines = ++syncRoutines;
-               
-            }            
+                ++syncRoutines;
+            }
         }
 
         private void DecrementSyncRoutine(bool sendNotification = false)
@@ -149,8 +145,6 @@ namespace RapidServiceRequest
 				{
 					--syncRoutines;
 				}
-                int newSyncRoutines = syncRoutines;
-
             }
 
 			if (performScheduled)

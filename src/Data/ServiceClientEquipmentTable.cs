@@ -66,8 +66,7 @@ namespace RapidServiceRequest.Data
 		{
 			var clientEquipment = Table.Where(e => e.EquipID == equipmentSizeID).ToList();
 			// Links are loaded into memory first, so this check runs in memory and not in SQL.
-			var res = dataProvider.ServiceClientTable.GetAllLocal().Where(t => clientEquipment.Any(c => c.ClientID == t.ServiceClientID)).ToList();
-			return res;
+			return dataProvider.ServiceClientTable.GetAllLocal().Where(t => clientEquipment.Any(c => c.ClientID == t.ServiceClientID)).ToList();
 		}
 	}
 }

@@ -81,8 +81,7 @@ namespace RapidServiceRequest.Data
 
         public async Task<BaseDto> RegisterDeviceAsync(int userID, string token)
         {
-            var resultDto = await dataProvider.AuthenticationRemoteService.RegisterDevice(sessionProvider, userID, token);
-            return resultDto;
+            return await dataProvider.AuthenticationRemoteService.RegisterDevice(sessionProvider, userID, token);
         }
     }
 }

@@ -71,9 +71,7 @@ namespace RapidServiceRequest.Extensions
         public static Object GetPropertyValueOrTypeDefault<T>(this T src, string propName)
         {
             var prop = typeof(T).GetProperty(propName);
-            var type = prop.PropertyType;
-            var defaultValue = src == null ? null : prop.GetValue(src);
-            return defaultValue;
+            return src == null ? null : prop.GetValue(src);
         }
     }
 }

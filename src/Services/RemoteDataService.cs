@@ -215,9 +215,7 @@ namespace RapidServiceRequest.Services
                 // awaiting context.
                 return await Task.Run(() =>
                 {
-                    var responseContent =
-                        JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         }
@@ -244,8 +242,7 @@ namespace RapidServiceRequest.Services
 
                 return await Task.Run<TResponse>(() =>
                 {
-                    var responseContent = JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         } 
@@ -280,8 +277,7 @@ namespace RapidServiceRequest.Services
                 
                 return await Task.Run(() =>
                 {
-                    var responseContent = JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         }
@@ -307,8 +303,7 @@ namespace RapidServiceRequest.Services
 
                 return await Task.Run(() =>
                 {
-                    var responseContent = JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         }
@@ -334,8 +329,7 @@ namespace RapidServiceRequest.Services
 
                 return await Task.Run(() =>
                 {
-                    var responseContent = JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         }
@@ -364,8 +358,7 @@ namespace RapidServiceRequest.Services
 
                 return await Task.Run(() =>
                 {
-                    var responseContent = JsonConvert.DeserializeObject<TResponse>(responseString);
-                    return responseContent;
+                    return JsonConvert.DeserializeObject<TResponse>(responseString);
                 });
             }
         }
