@@ -249,7 +249,7 @@ namespace RapidServiceRequest.Data
 
             foreach (var job in jobs)
             {
-                job.VerifyStatus = 1;
+                job.VerifyStatus = (int)VerifyStatus.Verified;
                 job.IsVerifyRequested = false;
 
                 if (latitude != null && longitude != null)

@@ -106,9 +106,9 @@ namespace RapidServiceRequest.Models
         /// "help" icon.
         /// </summary>
         [Ignore]
-        public bool IsVerified => VerifyStatus == 1;
+        public bool IsVerified => VerifyStatus == (int)Models.VerifyStatus.Verified;
         [Ignore]
-        public string VerifyIcon => VerifyStatus != 1 ? "help" : "check_circle";
+        public string VerifyIcon => VerifyStatus != (int)Models.VerifyStatus.Verified ? "help" : "check_circle";
         [Column("is_verify_requested")]
         public bool IsVerifyRequested { get; set; }
         [Column("is_powerline_present")]

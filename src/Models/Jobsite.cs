@@ -123,7 +123,7 @@ namespace RapidServiceRequest.Models
         /// </summary>
         public string FullLocation => $"{Location}, {City}{(!State.IsNullOrWhitespace() ? ", " + State : "")}{(!PostalCode.IsNullOrWhitespace() ? " " + PostalCode : "")}";
         
-        public bool IsVerified => VerifyStatus == 1;
+        public bool IsVerified => VerifyStatus == (int)Models.VerifyStatus.Verified;
 
         /// <summary>
         /// As in Job, coordinates of exactly (0, 0) mean no position and give null.

@@ -103,9 +103,8 @@ namespace RapidServiceRequest.ViewModels.Jobsites
                     // Hides any dialog left over from a previous run before showing a new one.
                     loadingDialog?.Hide();
                     loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(AppResources.Updating);
-                    // Keeps the current coordinates and passes 0 as the last argument to unverify
-                    // the site.
-                    await appData.JobsiteTable.UpdateCoordsAsync(Jobsite, Jobsite.Latitude, Jobsite.Longitude, 0);
+                    // Keeps the current coordinates and passes NotVerified to unverify the site.
+                    await appData.JobsiteTable.UpdateCoordsAsync(Jobsite, Jobsite.Latitude, Jobsite.Longitude, (int)VerifyStatus.NotVerified);
                 }
             }
             catch (NoNetworkConnectionException)

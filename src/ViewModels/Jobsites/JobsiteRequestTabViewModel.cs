@@ -148,15 +148,15 @@ namespace RapidServiceRequest.ViewModels.Jobsites
                         {
                             var serviceClients = appData.ServiceClientTable.GetAllLocal();
 
-                            // LocalStatus 0 marks a request not yet sent and 2 one being
-                            // cancelled; its service client is matched on both client ID and
+                            // Draft marks a request not yet sent and SendError one whose send
+                            // failed; its service client is matched on both client ID and
                             // contractor ID, and may be null.
-                            var pendingUnsentJobs = unsentJobs.Where(p => p.LocalStatus == 0)
+                            var pendingUnsentJobs = unsentJobs.Where(p => p.LocalStatus == WorkRequestSyncStatus.Draft)
                                 .Select(p => new { p, serviceClient = serviceClients.FirstOrDefault(t => t.ServiceClientID == p.LocalServiceClientID && t.ContractorID == p.LocalServiceClientContractorID) })
                                 .Select(p => new PendingRequestViewModel(DeletePendingJobTappedFunction, p.p, p.serviceClient))
                                 .ToList();
 
-                            var pendingCancelingJobs = unsentJobs.Where(p => p.LocalStatus == 2)
+                            var pendingErrorJobs = unsentJobs.Where(p => p.LocalStatus == WorkRequestSyncStatus.SendError)
                                 .Select(p => new { p, serviceClient = serviceClients.FirstOrDefault(t => t.ServiceClientID == p.LocalServiceClientID && t.ContractorID == p.LocalServiceClientContractorID) })
                                 .Select(p => new PendingRequestViewModel(DeletePendingJobTappedFunction, p.p, p.serviceClient))
                                 .ToList();
@@ -168,7 +168,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
 
                             // Dates and times are compared as strings, so this order is textual
                             // rather than chronological.
-                            var pendingJobRequests = pendingUnsentJobs.Union(pendingCancelingJobs).Union(pendingJobs).OrderBy(p => p.JobDateLocalString).ThenBy(p => p.JobTimeLocalString).ToList();
+                            var pendingJobRequests = pendingUnsentJobs.Union(pendingErrorJobs).Union(pendingJobs).OrderBy(p => p.JobDateLocalString).ThenBy(p => p.JobTimeLocalString).ToList();
                             
                             // Active jobs come first, then upcoming, then completed, and any other
                             // status last.

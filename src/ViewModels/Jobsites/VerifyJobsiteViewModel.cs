@@ -204,7 +204,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
                 {
                     // The local jobsite object is given the new coordinates whether or not the
                     // update reported success.
-                    isSuccess = await appData.JobsiteTable.UpdateCoordsAsync(jobsite, latitude, longitude, 1);
+                    isSuccess = await appData.JobsiteTable.UpdateCoordsAsync(jobsite, latitude, longitude, (int)VerifyStatus.Verified);
                     jobsite.Latitude = latitude;
                     jobsite.Longitude = longitude;
                 }
@@ -227,7 +227,7 @@ namespace RapidServiceRequest.ViewModels.Jobsites
                         {
                             try
                             {
-                                isSuccess = await appData.JobsiteTable.UpdateCoordsAsync(localJobsite, latitude, longitude, 1);
+                                isSuccess = await appData.JobsiteTable.UpdateCoordsAsync(localJobsite, latitude, longitude, (int)VerifyStatus.Verified);
                             }
                             catch (Exception)
                             { }

@@ -26,15 +26,15 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
         public string SiteAddress { get; set; }
         public byte SiteVerifyStatus { get; set; }
         /// <summary>
-        /// Only status 1 counts as verified; any other value shows the "help" icon.
+        /// Only Verified counts as verified; any other value shows the "help" icon.
         /// </summary>
-        public bool SiteIsVerified => SiteVerifyStatus == 1;
+        public bool SiteIsVerified => SiteVerifyStatus == (int)Models.VerifyStatus.Verified;
 
         public string SiteVerifyIcon
         {
             get
             {
-                if (SiteVerifyStatus == 1)
+                if (SiteVerifyStatus == (int)Models.VerifyStatus.Verified)
                     return "check_circle";
 
                 return "help";

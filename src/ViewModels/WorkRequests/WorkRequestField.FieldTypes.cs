@@ -87,7 +87,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 			}
 		}
 
-		public override int Type => 7;
+		public override int Type => WorkRequestFieldType.ListSelection;
 
 		public override string EditValuePreview => ValueObject?.Value ?? WatermarkText;
 
@@ -250,7 +250,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 		{
 		}
 
-		public override int Type => 1;
+		public override int Type => WorkRequestFieldType.DatePicker;
 
 		protected override bool ValidateFieldInternal(List<WorkRequestField> fields)
 		{
@@ -275,7 +275,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 		{
 		}
 
-		public override int Type => 2;
+		public override int Type => WorkRequestFieldType.TimePicker;
 
 		protected override bool ValidateFieldInternal(List<WorkRequestField> fields)
 		{
@@ -297,7 +297,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 		{
 		}
 
-		public override int Type => 3;
+		public override int Type => WorkRequestFieldType.Switch;
 
 		public override string EditValuePreview
 		{
@@ -342,7 +342,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 			}
 		}
 
-		public override int Type => 4;
+		public override int Type => WorkRequestFieldType.OptionGroup;
 
 		public override string EditValuePreview => ValueObject?.Value;
 
@@ -373,7 +373,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 		{
 		}
 
-		public override int Type => 5;
+		public override int Type => WorkRequestFieldType.EntryInput;
 
 		public Keyboard Keyboard
 		{
@@ -412,7 +412,7 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
 		{
 		}
 
-		public override int Type => 6;
+		public override int Type => WorkRequestFieldType.Label;
 
 		public override string WatermarkText
 		{

@@ -88,9 +88,9 @@ namespace RapidServiceRequest.Views.Equipment
 				return;
 			}
 
-			// A DownloadState of 100 means the local file is ready and can be opened right away;
-			// anything else starts a download.
-			if (b.DownloadState == 100)
+			// Downloaded means the local file is ready and can be opened right away; anything else
+			// starts a download.
+			if (b.DownloadState == (int)Models.BlobDownloadState.Downloaded)
 			{
 				await ExternalAppHelper.OpenFile(b.FullFilePath);
 				loadingPdf = false;

@@ -136,7 +136,7 @@ namespace RapidServiceRequest.Views.Home
                 // The job is marked verified and its request cleared only after
                 // TryVerifyJobLocation returns true, so a failed attempt leaves the job pending
                 // and opens no details.
-                job.VerifyStatus = 1;
+                job.VerifyStatus = (int)VerifyStatus.Verified;
                 job.IsVerifyRequested = false;
                 SendCommand(this, new ShowJobDetailsCommand(job));
             }

@@ -63,8 +63,8 @@ namespace RapidServiceRequest.Views.Home
                 statusStyle = statusStyles.FirstOrDefault(p => p.Key == statusChange.StatusID);
                 if (statusStyle == null)
                 {
-                    // Statuses without their own entry fall back to the style under key -1.
-                    statusStyle = statusStyles.FirstOrDefault(p => p.Key == -1); // The default key
+                    // Statuses without their own entry fall back to the style under the default key.
+                    statusStyle = statusStyles.FirstOrDefault(p => p.Key == (int)JobStatus.Default);
                 }
                 if (statusStyle != null)
                 {

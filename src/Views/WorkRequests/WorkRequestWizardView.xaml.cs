@@ -77,10 +77,10 @@ namespace RapidServiceRequest.Views.WorkRequests
                 else
                 {
                     await viewModel.LoadAndDisplayForEdit(this, command.EditRecord);
-                    // Local statuses 1 and 3 are the sent ones; such records open read only on the
-                    // summary tab, with the client change button hidden.
-                    if (command.EditRecord.LocalStatus == 1 ||
-                        command.EditRecord.LocalStatus == 3)
+                    // Resend and SendSuccess are the sent statuses; such records open read only on
+                    // the summary tab, with the client change button hidden.
+                    if (command.EditRecord.LocalStatus == WorkRequestSyncStatus.Resend ||
+                        command.EditRecord.LocalStatus == WorkRequestSyncStatus.SendSuccess)
                     {
                         //Not allow to edit sent records
                         ToggleTabItemVisiblity(TabDetails, false);
@@ -204,8 +204,8 @@ namespace RapidServiceRequest.Views.WorkRequests
             // to details; otherwise the full screen back handling runs.
             arg.Handled = true;
             if (ActiveTab.ItemId == TabSummary)
-                if (viewModel.EditRecord.LocalStatus != 1 &&
-                    viewModel.EditRecord.LocalStatus != 3)
+                if (viewModel.EditRecord.LocalStatus != WorkRequestSyncStatus.Resend &&
+                    viewModel.EditRecord.LocalStatus != WorkRequestSyncStatus.SendSuccess)
                 {
                     ChangeServiceClientButtonContainer.IsVisible = true;
                     DisplayTab(
