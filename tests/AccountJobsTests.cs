@@ -24,7 +24,7 @@ using static RapidServiceRequest.Tests.AppFixture;
 
 namespace RapidServiceRequest.Tests
 {
-    /// <summary>Issue 7: sign in, sign up, password reset, log out, profile, change password, support, documents, payments.</summary>
+    /// <summary>The account jobs: sign in, sign up, password reset, log out, profile, change password, support, documents, payments.</summary>
     public class AccountJobsTests
     {
         [Fact]

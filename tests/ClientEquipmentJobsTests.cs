@@ -28,7 +28,7 @@ using static RapidServiceRequest.Tests.AppFixture;
 
 namespace RapidServiceRequest.Tests
 {
-    // Issue 11: service clients (list, add by activation code, detail, primary, remove) and
+    // Service clients (list, add by activation code, detail, primary, remove) and
     // equipment (list, detail, documents), each from the app's start.
     public class ClientEquipmentJobsTests
     {

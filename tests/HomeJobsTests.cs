@@ -25,7 +25,7 @@ using static RapidServiceRequest.Tests.AppFixture;
 
 namespace RapidServiceRequest.Tests
 {
-    // Issue 8: the main screen, the Home panels, job details, notifications and sync, each from the start, signed in as alice.
+    // The main screen, the Home panels, job details, notifications and sync, each from the start, signed in as alice.
     public class HomeJobsTests
     {
         [Fact]

@@ -23,7 +23,7 @@ using static RapidServiceRequest.Tests.AppFixture;
 
 namespace RapidServiceRequest.Tests
 {
-    // Issue 10: the jobsite jobs, each from the app's start with alice signed in.
+    // The jobsite jobs, each from the app's start with alice signed in.
     public class JobsiteJobsTests
     {
         [Fact]

@@ -29,7 +29,7 @@ using static RapidServiceRequest.Tests.AppFixture;
 
 namespace RapidServiceRequest.Tests
 {
-    // Issue 9: the Requests list and the work-request wizard, from the app's start with alice signed in.
+    // The Requests list and the work-request wizard, from the app's start with alice signed in.
     public class RequestJobsTests
     {
         [Fact]
