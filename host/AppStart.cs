@@ -1,4 +1,4 @@
-// The start of the app, as the Android head does it (DESIGN.md, "The start"): the platform stand-in,
+// The start of the app, as the Android head does it: the platform stand-in,
 // Bootstrap, the server addresses, RSRApp, start, and the device's registration for push.
 using System;
 using System.Threading.Tasks;
