@@ -18,7 +18,7 @@ namespace RapidServiceRequest.Views.Home
         internal static View Create(Type viewModelType, string tapCommandPath, string buttonText, EventHandler buttonTapped)
         {
             object R(string key) => Application.Current.Resources[key];
-            var plainText = (Color)R("PlainTextColor");
+            var plainTextColor = (Color)R("PlainTextColor");
 
             var card = new RSRFrame { Style = (Style)R("JobTile2") };
             var cardTap = new TapGestureRecognizer();
@@ -91,9 +91,9 @@ namespace RapidServiceRequest.Views.Home
             var dateGrid = new Grid { Margin = new Thickness(10, 0) };
             dateGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             dateGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            var date = new Label { Margin = new Thickness(5, 0, 4, 0), FontSize = (double)R("SmallText"), TextColor = plainText };
+            var date = new Label { Margin = new Thickness(5, 0, 4, 0), FontSize = (double)R("SmallText"), TextColor = plainTextColor };
             date.SetBinding(Label.TextProperty, "Job.JobDateLocalString");
-            var time = new Label { Margin = new Thickness(4, 0, 4, 0), FontSize = (double)R("SmallText"), TextColor = plainText };
+            var time = new Label { Margin = new Thickness(4, 0, 4, 0), FontSize = (double)R("SmallText"), TextColor = plainTextColor };
             time.SetBinding(Label.TextProperty, "Job.JobTimeLocalString");
             dateGrid.Children.Add(new StackLayout
             {
@@ -101,18 +101,18 @@ namespace RapidServiceRequest.Views.Home
                 Spacing = 0,
                 Children =
                 {
-                    new Label { Style = (Style)R("JobInfoIconLarge"), Text = "today", TextColor = plainText },
+                    new Label { Style = (Style)R("JobInfoIconLarge"), Text = "today", TextColor = plainTextColor },
                     date,
-                    new Label { Style = (Style)R("JobInfoIconLarge"), Text = "schedule", TextColor = plainText },
+                    new Label { Style = (Style)R("JobInfoIconLarge"), Text = "schedule", TextColor = plainTextColor },
                     time
                 }
             }, 0, 0);
 
-            var minSize = new Span { FontFamily = "OpenSansBold", TextColor = plainText };
+            var minSize = new Span { FontFamily = "OpenSansBold", TextColor = plainTextColor };
             minSize.SetBinding(Span.TextProperty, "Job.EqMinSize");
-            var separator = new Span { TextColor = plainText };
+            var separator = new Span { TextColor = plainTextColor };
             separator.SetBinding(Span.TextProperty, new Binding("Job.EqMaxSize", converter: (IValueConverter)R("EquipmentSeparatorConverter")));
-            var maxSize = new Span { FontSize = 12, TextColor = plainText };
+            var maxSize = new Span { FontSize = 12, TextColor = plainTextColor };
             maxSize.SetBinding(Span.TextProperty, "Job.EqMaxSize");
             dateGrid.Children.Add(new StackLayout
             {
@@ -135,7 +135,7 @@ namespace RapidServiceRequest.Views.Home
             var addressGrid = new Grid { Margin = new Thickness(10, 5, 10, 0) };
             addressGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             addressGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            var address = new Label { FontSize = 14, LineBreakMode = LineBreakMode.TailTruncation, TextColor = plainText, VerticalOptions = LayoutOptions.Start };
+            var address = new Label { FontSize = 14, LineBreakMode = LineBreakMode.TailTruncation, TextColor = plainTextColor, VerticalOptions = LayoutOptions.Start };
             address.SetBinding(Label.TextProperty, "Job.Address");
             var verifyIcon = new Label { Margin = new Thickness(0, 1, 0, 0), Padding = new Thickness(-1, 0), Style = (Style)R("JobInfoIconSmall"), VerticalOptions = LayoutOptions.Start };
             verifyIcon.SetBinding(Label.TextProperty, "Job.VerifyIcon");
@@ -145,12 +145,12 @@ namespace RapidServiceRequest.Views.Home
                 Orientation = StackOrientation.Horizontal,
                 Children =
                 {
-                    new Label { Margin = new Thickness(2, 1, 1, 0), Style = (Style)R("JobInfoIconSmall"), Text = "room", TextColor = plainText, VerticalOptions = LayoutOptions.Start },
+                    new Label { Margin = new Thickness(2, 1, 1, 0), Style = (Style)R("JobInfoIconSmall"), Text = "room", TextColor = plainTextColor, VerticalOptions = LayoutOptions.Start },
                     address,
                     verifyIcon
                 }
             }, 0, 0);
-            var yards = new Label { Margin = new Thickness(0, 2, 0, 0), FontSize = (double)R("TinyText"), TextColor = plainText, VerticalOptions = LayoutOptions.Start };
+            var yards = new Label { Margin = new Thickness(0, 2, 0, 0), FontSize = (double)R("TinyText"), TextColor = plainTextColor, VerticalOptions = LayoutOptions.Start };
             yards.SetBinding(Label.TextProperty, "Job.YardsEstimated");
             addressGrid.Children.Add(new StackLayout
             {
@@ -159,9 +159,9 @@ namespace RapidServiceRequest.Views.Home
                 Spacing = 0,
                 Children =
                 {
-                    new Label { Margin = new Thickness(0, 1, 0, 0), Style = (Style)R("JobInfoIconSmall"), Text = "play_for_work", TextColor = plainText, VerticalOptions = LayoutOptions.Start },
+                    new Label { Margin = new Thickness(0, 1, 0, 0), Style = (Style)R("JobInfoIconSmall"), Text = "play_for_work", TextColor = plainTextColor, VerticalOptions = LayoutOptions.Start },
                     yards,
-                    new Label { Margin = new Thickness(2, 2, 0, 0), FontSize = (double)R("TinyText"), Text = AppResources.Abbreviation_Yards, TextColor = plainText, VerticalOptions = LayoutOptions.Start }
+                    new Label { Margin = new Thickness(2, 2, 0, 0), FontSize = (double)R("TinyText"), Text = AppResources.Abbreviation_Yards, TextColor = plainTextColor, VerticalOptions = LayoutOptions.Start }
                 }
             }, 1, 0);
 
