@@ -406,11 +406,7 @@ namespace RapidServiceRequest.Data
             {
                 // Keeps the existing list when another caller filled the cache in the
                 // meantime.
-                if (equipmentStructureCached == null)
-                {
-                    equipmentStructureCached = new List<EquipmentClass>();
-                    equipmentStructureCached.AddRange(result);
-                }
+                equipmentStructureCached = equipmentStructureCached ?? result;
                 return equipmentStructureCached;
             }
         }

@@ -70,13 +70,11 @@ namespace RapidServiceRequest.ViewModels.Profile
 			get { return isUseMilitaryTime; }
 			set
 			{
-				if (isUseMilitaryTime == value)
+				if (SetProperty(ref isUseMilitaryTime, value))
 				{
-					return;
+					UpdateHeaderActionButtonState(IsFormValid);
+					HasChanges = true;
 				}
-				SetProperty(ref isUseMilitaryTime, value);
-				UpdateHeaderActionButtonState(IsFormValid);
-				HasChanges = true;
 			}
 		}
 

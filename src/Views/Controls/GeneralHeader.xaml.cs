@@ -170,7 +170,7 @@ namespace RapidServiceRequest.Views.Controls
             if ((!Flags.HasFlags(UIHeaderFlags.ActionSave) &&
                 !Flags.HasFlags(UIHeaderFlags.ActionSelect) &&
                 !Flags.HasFlags(UIHeaderFlags.ActionSend)) ||
-                ((Flags & UIHeaderFlags.ActionStates) != UIHeaderFlags.ActionEnabled && (Flags & UIHeaderFlags.ActionStates) != 0))
+                !IsActionEnabled(Flags))
             {
                 return;
             }
@@ -188,13 +188,14 @@ namespace RapidServiceRequest.Views.Controls
 
         private void UpdateActionViewEnabledState(UIHeaderFlags modeFlags, params VisualElement[] elements)
         {
-            // An action is enabled when the state bits equal ActionEnabled or when no state bit is
-            // set at all, so omitting the state treats the action as enabled; any other
-            // combination greys it out.
-            bool isEnabled = (modeFlags & UIHeaderFlags.ActionStates) == UIHeaderFlags.ActionEnabled || (modeFlags & UIHeaderFlags.ActionStates) == 0;
-
-            elements.UpdateEnabledState(isEnabled);
+            elements.UpdateEnabledState(IsActionEnabled(modeFlags));
         }
+
+        // An action is enabled when the state bits equal ActionEnabled or when no state bit is set
+        // at all, so omitting the state treats the action as enabled; any other combination greys
+        // it out.
+        private static bool IsActionEnabled(UIHeaderFlags modeFlags) =>
+            (modeFlags & UIHeaderFlags.ActionStates) == UIHeaderFlags.ActionEnabled || (modeFlags & UIHeaderFlags.ActionStates) == 0;
 
         private void UpdateBackViewEnabledState(UIHeaderFlags modeFlags, params VisualElement[] elements)
         {

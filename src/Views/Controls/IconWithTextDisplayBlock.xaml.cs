@@ -431,15 +431,15 @@ namespace RapidServiceRequest.Views.Controls
             if (newText != null && !newText.IsNullOrWhitespace())
             {
                 control.IsVisible = true;
-                control.ShowTextWithHighlight();
             }
             else
             {
                 // When HideIfEmptyText is false, a blank value still keeps the row, with its
                 // caption, icon and dividers, on screen.
                 control.IsVisible = !control.HideIfEmptyText;
-                control.ShowTextWithHighlight();
             }
+
+            control.ShowTextWithHighlight();
         }
 
         /// <summary>

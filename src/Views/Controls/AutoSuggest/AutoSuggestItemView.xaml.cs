@@ -266,13 +266,13 @@ namespace RapidServiceRequest.Views.Controls.AutoSuggest
             if (newValue is string text && !text.IsNullOrWhitespace())
             {
                 autoSuggestItemView.IsVisible = true;
-                autoSuggestItemView.ShowTextWithHighlight();
             }
             else
             {
                 autoSuggestItemView.IsVisible = !autoSuggestItemView.HideIfEmptyText;
-                autoSuggestItemView.ShowTextWithHighlight();
             }
+
+            autoSuggestItemView.ShowTextWithHighlight();
         }
 
         private static void TextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
