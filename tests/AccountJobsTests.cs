@@ -269,7 +269,17 @@ namespace RapidServiceRequest.Tests
             await Until(() => Screen(app) is ChangePasswordView);
             var view = await Ui(() => Screen(app));
 
+            // The rest of the old password is typed while the server still answers the check of its first part.
+            var vm = await Ui(() => (ViewModels.Profile.ChangePasswordViewModel)view.BindingContext);
+            var release = new System.Threading.ManualResetEventSlim();
+            var holding = false;
+            var server = Task.Factory.StartNew(() => { lock (app.Api.State) { holding = true; release.Wait(); } }, TaskCreationOptions.LongRunning);
+            await Until(() => holding);
+            await Ui(() => Field(view, AppResources.Password_Old).FindByName<RadEntry>("Entry").Text = "Alice#202");
+            await Until(() => vm.IsBusy);
             await Ui(() => Field(view, AppResources.Password_Old).FindByName<RadEntry>("Entry").Text = "Alice#2024");
+            release.Set();
+            await server;
             await Ui(() => Field(view, AppResources.Password_New).FindByName<RadEntry>("Entry").Text = "Alice#2025");
             await Ui(() => Field(view, AppResources.Password_Confirm).FindByName<RadEntry>("Entry").Text = "Alice#2025");
             await Until(() => SaveEnabled(app));

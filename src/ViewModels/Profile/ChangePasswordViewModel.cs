@@ -103,9 +103,11 @@ namespace RapidServiceRequest.ViewModels.Profile
 
 		public async Task OldPasswordTextChanged(CancellationToken cancellationToken)
 		{
-			if (IsBusy)
+			// A check still waiting for the server is let finish first, so the latest text is
+			// always checked after it.
+			while (IsBusy)
 			{
-				return;
+				await Task.Delay(100);
 			}
             // Debounce: waits 600 ms and checks for cancellation so a server call is not made on
             // every keystroke.
@@ -169,9 +171,9 @@ namespace RapidServiceRequest.ViewModels.Profile
 			bool isUpdated = false;
 
             LoadingDialogView loadingDialog = null;
-            // The dialog is shown through a post, so loadingDialog may still be null when an early
-            // return hides it; that dialog can then stay visible.
-            Device.BeginInvokeOnMainThread(async () =>
+            // The dialog is shown through the main thread; the update waits until it is there, so
+            // every hide below finds it.
+            await Device.InvokeOnMainThreadAsync(async () =>
             {
                 loadingDialog = await RSRApp.Instance.DialogService.ShowLoadingDialog(AppResources.Updating);
             });
