@@ -52,11 +52,13 @@ namespace RapidServiceRequest.ViewModels.WorkRequests
             get => isFormValid;
             set
             {
-                if (isFormValid == value) return;
-                isFormValid = value;
-                OnPropertyChanged(nameof(IsFormValid));
-                // The header save action follows form validity. Nothing is raised when the value
-                // is unchanged.
+                if (isFormValid != value)
+                {
+                    isFormValid = value;
+                    OnPropertyChanged(nameof(IsFormValid));
+                }
+                // The header save action follows form validity, also when the value is unchanged,
+                // as a reload disables it first.
                 UpdateHeaderActionButtonState(isFormValid);
             }
         }
