@@ -24,8 +24,7 @@ namespace RapidServiceRequest.Data
             {
                 jobsite.FromAddEditDto(response);
                 InsertItemLocal(jobsite);
-                // The server's ID is set only after the local insert, so the local row keeps
-                // whatever key the insert gave it.
+                // FromAddEditDto has already keyed the row by the server's ID; this repeats it.
                 jobsite.ID = jobsite.JobsiteID = response.JobsiteID;
             }
             else
